@@ -1,0 +1,19 @@
+namespace BRIMEBEX.Helpers
+{
+    using System;
+
+    public sealed class StringValueAttribute : Attribute
+    {
+        private string _value;
+
+        public StringValueAttribute(string value)
+        {
+            _value = value;
+        }
+
+        public string Value 
+        {
+            get {return _value;}
+        }
+    }
+}

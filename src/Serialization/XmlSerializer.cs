@@ -99,7 +99,7 @@ namespace BRIMEBEX.Serialization
             StringWriter stringWriter = new StringWriter(sb);
             XmlTextWriter xmlTextWriter = new XmlTextWriter(stringWriter);
 
-            DataContractSerializer ser = new DataContractSerializer(typeof(TEntity));
+            System.Runtime.Serialization.DataContractSerializer ser = new System.Runtime.Serialization.DataContractSerializer(typeof(TEntity));
 
             XmlWriter xmlWriter = XmlWriter.Create(xmlTextWriter);
             XmlDictionaryWriter writer = XmlDictionaryWriter.CreateDictionaryWriter(xmlWriter);
@@ -122,7 +122,7 @@ namespace BRIMEBEX.Serialization
         {
             XmlReader reader = XmlReader.Create(new StringReader(xmlString));
             // Expects the root name and namespace that TEntity's data contract defines.
-            DataContractSerializer serializer = new DataContractSerializer(typeof(TEntity));
+            System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(TEntity));
             TEntity copy = (TEntity)serializer.ReadObject(reader);
 
             return copy;

@@ -9,6 +9,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
     using System.Text.RegularExpressions;
     using System.Security.Principal;
     using BRIMEBEX;
+    using BRIMEBEX.Enums;
     using BRIMEBEX.BusinessEntity;
     using BRIMEBEX.Security.BusinessEntities;
 
@@ -70,6 +71,16 @@ namespace BRIMEBEX.Security.ActiveDirectory
         /// 546 
         /// </summary>
         Disable = 546,
+    }
+    #endregion
+
+    #region ADAccountOptions
+    /// <summary>
+    /// Flags of the directory's userAccountControl attribute.
+    /// </summary>
+    internal enum ADAccountOptions : int
+    {
+        UF_ACCOUNTDISABLE = 0x0002
     }
     #endregion
 

@@ -17,19 +17,28 @@ namespace BRIMEBEX.ExceptionHandling
         /// </summary>
         public static void HandleException(Exception exceptionToHandle, string sectionName)
         {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            ConfigurationSection section = config.GetSection(sectionName);
-            if (section == null)
+            XmlDocument config = new XmlDocument();
+            config.Load(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath);
+
+            XmlElement section = config.DocumentElement[sectionName];
+            XmlElement declaration = null;
+            XmlElement declarations = config.DocumentElement["configSections"];
+            if (declarations != null)
+            {
+                foreach (XmlElement candidate in declarations.GetElementsByTagName("section"))
+                {
+                    if (candidate.GetAttribute("name") == sectionName)
+                        declaration = candidate;
+                }
+            }
+            if (section == null || declaration == null)
             {
                 throw new ConfigurationErrorsException(
                     String.Format("The section name \"{0}\" does not exist in the configuration file.", sectionName));
             }
 
-            ExceptionHandlerBase handler = ExceptionHandlerFactory.GetExceptionHandler(section.SectionInformation.Type);
-
-            XmlDocument sectionXml = new XmlDocument();
-            sectionXml.LoadXml(section.SectionInformation.GetRawXml());
-            ((IConfigurationSectionHandler)handler).Create(null, null, sectionXml.DocumentElement);
+            ExceptionHandlerBase handler = ExceptionHandlerFactory.GetExceptionHandler(declaration.GetAttribute("type"));
+            ((IConfigurationSectionHandler)handler).Create(null, null, section);
 
             handler.HandleException(exceptionToHandle);
         }

@@ -1,0 +1,81 @@
+using System.Configuration;
+using BRIMEBEX.BRIMEBEXApplicationConfiguration;
+using Xunit;
+
+namespace BRIMEBEX.Tests
+{
+    /// <summary>A caller's own section, as the protected constructor of the base asks for.</summary>
+    public class TestApplicationSection : ApplicationConfigurationSection
+    {
+    }
+
+    public class SettingsTests
+    {
+        [Fact]
+        public void ApplicationSettingsReadTheConfiguration()
+        {
+            Assert.Equal("BrimebexTests", ApplicationSettings.ApplicationName);
+            Assert.Equal(ApplicationEnvironment.Development, ApplicationSettings.Environment);
+            Assert.True(ApplicationSettings.isDevelopment);
+            Assert.False(ApplicationSettings.isProduction);
+            Assert.Equal("http://localhost/library/", ApplicationSettings.Library);
+            ApplicationSettings.CheckWebConfig();
+            // not a session outside a web request
+            Assert.Equal("", ApplicationSettings.currentSessionID);
+        }
+
+        [Fact]
+        public void ConnectionStringsAreDecryptedWhenTheyCanBe()
+        {
+            Assert.Equal("Server=plain", ApplicationSettings.ConnectionString);
+            Assert.Equal("Server=plain", ApplicationSettings.TalosConnectionString);
+            Assert.Equal("", ApplicationSettings.AuditLogConnectionString);
+        }
+
+        [Fact]
+        public void DefaultLoggerTypeTakesOnlyLogTypes()
+        {
+            ApplicationSettings.DefaultLoggerType = (int)LogType.File;
+            ApplicationSettings.DefaultLoggerType = 99;
+            Assert.Equal((int)LogType.File, ApplicationSettings.DefaultLoggerType);
+            ApplicationSettings.DefaultLoggerType = (int)LogType.ApplicationLog;
+        }
+
+        [Fact]
+        public void SMTPServerComesFromTheMachineConfiguration()
+        {
+            System.Net.Configuration.MailSettingsSectionGroup mail = (System.Net.Configuration.MailSettingsSectionGroup)
+                ConfigurationManager.OpenMachineConfiguration().GetSectionGroup("system.net/mailSettings");
+            Assert.Equal(mail.Smtp.Network.Host, ApplicationSettings.SMTPServer);
+        }
+
+        [Fact]
+        public void ApplicationConfigurationSectionReadsItsSection()
+        {
+            ApplicationConfigurationSection section = ApplicationConfigurationSection.GetSection("TestApplication");
+            Assert.Equal("TST", section.AppCode);
+            Assert.Equal("Server=plain", section.ConnectionString);
+            Assert.Equal("System.Data.SqlClient", section.ProviderName);
+            Assert.Equal("Blue", section.Settings["Colour"].Value);
+
+            Assert.Throws<ConfigurationErrorsException>(() => ApplicationConfigurationSection.GetSection("NoSuchSection"));
+        }
+
+        [Fact]
+        public void PersistConfigSavesTheSection()
+        {
+            ApplicationConfigurationSection section = ApplicationConfigurationSection.GetSection("TestApplication");
+            section.Settings["Colour"].Value = "Green";
+            section.PersistConfig();
+            try
+            {
+                Assert.Equal("Green", ApplicationConfigurationSection.GetSection("TestApplication").Settings["Colour"].Value);
+            }
+            finally
+            {
+                section.Settings["Colour"].Value = "Blue";
+                section.PersistConfig();
+            }
+        }
+    }
+}

@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
 
-packages="mono-complete"
+packages="mono-complete python3-aiosmtpd"
 missing=""
 for package in $packages; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
@@ -26,5 +26,19 @@ stop_hosts() {
     for pid in $pids; do kill "$pid" 2>/dev/null || true; done
 }
 trap stop_hosts EXIT
+wait_for_port() {
+    for _ in $(seq 1 100); do
+        (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        sleep 0.2
+    done
+    echo "nothing listens on 127.0.0.1:$1" >&2
+    return 1
+}
+
+# SMTP on 127.0.0.1:25, keeping what it receives in a Maildir that the tests read
+/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$BRIMEBEX_TEST_RUN/maildir" \
+    >"$BRIMEBEX_TEST_RUN/smtp.log" 2>&1 &
+pids="$pids $!"
+wait_for_port 25
 
 dotnet test tests/BRIMEBEX.Tests

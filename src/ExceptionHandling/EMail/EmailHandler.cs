@@ -17,11 +17,11 @@ namespace BRIMEBEX.ExceptionHandling.EMail
 
             if (ExceptionFormatType == FormatType.Xml)
             {
-                _smtpHelper.Message = FormatForXml();
+                _smtpHelper.Body = FormatForXml();
             }
             else
             {
-                _smtpHelper.Message = FormatForText();
+                _smtpHelper.Body = FormatForText();
 
             }
 

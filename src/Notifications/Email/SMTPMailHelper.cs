@@ -290,8 +290,15 @@ namespace BRIMEBEX.Notifications.Email
             SMTPClient.DeliveryMethod = SmtpDeliveryMethod.Network;
 
             // Default credentials authenticate as the Windows account of the running process and
-            // replace any configured user name and password.
-            SMTPClient.UseDefaultCredentials = true;
+            // replace any configured user name and password. Mono has no such account and refuses
+            // them, so there the message goes without.
+            try
+            {
+                SMTPClient.UseDefaultCredentials = true;
+            }
+            catch (System.NotImplementedException)
+            {
+            }
             SMTPClient.Send(_message);
         }
 

@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
 
-packages="mono-complete python3-aiosmtpd"
+packages="mono-complete python3-aiosmtpd python3-pyftpdlib"
 missing=""
 for package in $packages; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
@@ -40,5 +40,12 @@ wait_for_port() {
     >"$BRIMEBEX_TEST_RUN/smtp.log" 2>&1 &
 pids="$pids $!"
 wait_for_port 25
+
+# FTP on 127.0.0.1:21, one user whose home folder the tests check
+mkdir -p "$BRIMEBEX_TEST_RUN/ftp"
+/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 21 -w -d "$BRIMEBEX_TEST_RUN/ftp" -u brimebex -P ftp-secret \
+    >"$BRIMEBEX_TEST_RUN/ftp.log" 2>&1 &
+pids="$pids $!"
+wait_for_port 21
 
 dotnet test tests/BRIMEBEX.Tests

@@ -6,7 +6,8 @@
  * time, and each returns the reply left in that shared state. Sends and receives start
  * asynchronously and become blocking calls through ManualResetEvents that the callbacks set, and
  * each wait gives up after TIMEOUT. Transfers and listings open a second socket through
- * SocketConnect and use it alongside the control replies.
+ * SocketConnect, to the data port of the last EnterPassiveTransferMode, and use it alongside the
+ * control replies.
  */
 using System;
 using System.Text;
@@ -231,7 +232,8 @@ namespace BRIMEBEX.Net.FTP
 
 		/// <summary>
 		/// Reads one reply into state; the callback keeps reading until the data ends with the EOL
-		/// marker, then signals. A socket other than the control socket is closed after the wait.
+		/// marker, then signals. When nothing comes within TIMEOUT the response stays empty. A
+		/// socket other than the control socket is closed after the wait.
 		/// Exceptions are printed with their inner chain rather than thrown, so callers see only
 		/// what Response and ReturnCode hold.
 		/// </summary>
@@ -245,6 +247,10 @@ namespace BRIMEBEX.Net.FTP
 
 			try
 			{
+				// Reads only once data has come within TIMEOUT, so a read that times out leaves no
+				// receive pending to swallow the reply of the next command.
+				if (!state.Socket.Poll(TIMEOUT * 1000, SelectMode.SelectRead))
+					return;
 				// start the async receive operation, remember to pass the callback and the state obj.
 				state.Socket.BeginReceive(state.Buffer, 0, state.Buffer.Length, SocketFlags.None, state.Callback, state);
 				// block while waiting for the packet
@@ -366,15 +372,15 @@ namespace BRIMEBEX.Net.FTP
 		/// <returns></returns>
 		private StateMaintenance SocketConnect()
 		{
-			// Opens a separate synchronous connection to port 21 of the same host, which transfer
-			// and listing methods use as their second socket; any failure is wrapped in
-			// SOCKET_ERROR.
+			// Opens the data connection, synchronously, to the address and port that the last PASV
+			// reply announced (EnterPassiveTransferMode), which transfer and listing methods use as
+			// their second socket; any failure is wrapped in SOCKET_ERROR.
 			StateMaintenance _state = new StateMaintenance();
 
 			try
 			{
-                IPAddress _IP = Dns.GetHostEntry(_uri).AddressList[0];
-                IPEndPoint _port = new IPEndPoint(_IP, 21);
+                IPAddress _IP = System.Net.IPAddress.Parse(IPAddress);
+                IPEndPoint _port = new IPEndPoint(_IP, DataPort());
 
 				_state.Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				_state.Socket.Connect(_port);

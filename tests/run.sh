@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
 
-packages="mono-complete python3-aiosmtpd python3-pyftpdlib"
+packages="mono-complete postgresql python3-psycopg2 python3-aiosmtpd python3-pyftpdlib"
 missing=""
 for package in $packages; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
@@ -22,8 +22,13 @@ export MONO_IOMAP=all
 export MONO_EVENTLOG_TYPE="local:$BRIMEBEX_TEST_RUN/eventlog"
 
 pids=""
+pgdata=""
 stop_hosts() {
     for pid in $pids; do kill "$pid" 2>/dev/null || true; done
+    if [ -n "$pgdata" ]; then
+        runuser -u postgres -- "$pgbin/pg_ctl" -D "$pgdata/data" -m fast stop >/dev/null 2>&1 || true
+        rm -rf "$pgdata"
+    fi
 }
 trap stop_hosts EXIT
 wait_for_port() {
@@ -34,6 +39,22 @@ wait_for_port() {
     echo "nothing listens on 127.0.0.1:$1" >&2
     return 1
 }
+
+# PostgreSQL on 127.0.0.1:5433, a cluster of its own, for the SQL Server stand-in
+pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
+pgdata=$(mktemp -d /tmp/brimebex-pg.XXXXXX)
+chown postgres "$pgdata"
+runuser -u postgres -- "$pgbin/initdb" -D "$pgdata/data" -A trust -U postgres >/dev/null
+runuser -u postgres -- "$pgbin/pg_ctl" -D "$pgdata/data" -l "$pgdata/log" -w \
+    -o "-p 5433 -k $pgdata -c listen_addresses=127.0.0.1" start >/dev/null
+psql -q -h 127.0.0.1 -p 5433 -U postgres -c "CREATE DATABASE brimebex"
+psql -q -h 127.0.0.1 -p 5433 -U postgres -d brimebex -v ON_ERROR_STOP=1 -f stubs/SqlServer/schema.sql
+
+# the SQL Server stand-in on 127.0.0.1:1433, handing the work to that PostgreSQL
+/usr/bin/python3 stubs/SqlServer/tds_server.py --port 1433 \
+    --dsn "host=127.0.0.1 port=5433 dbname=brimebex user=postgres" >"$BRIMEBEX_TEST_RUN/sqlserver.log" 2>&1 &
+pids="$pids $!"
+wait_for_port 1433
 
 # SMTP on 127.0.0.1:25, keeping what it receives in a Maildir that the tests read
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$BRIMEBEX_TEST_RUN/maildir" \

@@ -493,6 +493,7 @@ namespace BRIMEBEX.DataAccessLogic
             if (parameterValues != null && parameterValues.Length > 0)
             {
                 IDataParameter[] cachedparms = DBHelperFactories.GetFactory(_providerName).CreateParameterCacheHelper().GetSpParameterSet(_connectionString, commandText);
+                this.ClearAllParameters();
                 this.AddParameters(cachedparms);
                 this.AddParameterValues(parameterValues);
             }
@@ -538,6 +539,7 @@ namespace BRIMEBEX.DataAccessLogic
             if (parameterValues != null && parameterValues.Length > 0)
             {
                 IDataParameter[] cachedparms = DBHelperFactories.GetFactory(_providerName).CreateParameterCacheHelper().GetSpParameterSet(_connectionString, commandText);
+                this.ClearAllParameters();
                 this.AddParameters(cachedparms);
                 this.AddParameterValues(parameterValues);
             }
@@ -598,6 +600,7 @@ namespace BRIMEBEX.DataAccessLogic
             if (parameterValues != null && parameterValues.Length > 0)
             {
                 IDataParameter[] cachedparms = DBHelperFactories.GetFactory(_providerName).CreateParameterCacheHelper().GetSpParameterSet(_connectionString, commandText);
+                this.ClearAllParameters();
                 this.AddParameters(cachedparms);
                 this.AddParameterValues(parameterValues);
             }
@@ -703,6 +706,7 @@ namespace BRIMEBEX.DataAccessLogic
             if (parameterValues != null && parameterValues.Length > 0)
             {
                 IDataParameter[] cachedparms = DBHelperFactories.GetFactory(_providerName).CreateParameterCacheHelper().GetSpParameterSet(_connectionString, commandText);
+                this.ClearAllParameters();
                 this.AddParameters(cachedparms);
                 this.AddParameterValues(parameterValues);
             }
@@ -788,6 +792,7 @@ namespace BRIMEBEX.DataAccessLogic
             if (parameterValues != null && parameterValues.Length > 0)
             {
                 IDataParameter[] cachedparms = DBHelperFactories.GetFactory(_providerName).CreateParameterCacheHelper().GetSpParameterSet(_connectionString, commandText);
+                this.ClearAllParameters();
                 this.AddParameters(cachedparms);
                 this.AddParameterValues(parameterValues);
             }

@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
 
-packages="mono-complete postgresql python3-psycopg2 python3-aiosmtpd python3-pyftpdlib"
+packages="mono-complete gcc postgresql python3-psycopg2 python3-aiosmtpd python3-pyftpdlib"
 missing=""
 for package in $packages; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
@@ -20,6 +20,12 @@ rm -rf "$BRIMEBEX_TEST_RUN"
 mkdir -p "$BRIMEBEX_TEST_RUN"
 export MONO_IOMAP=all
 export MONO_EVENTLOG_TYPE="local:$BRIMEBEX_TEST_RUN/eventlog"
+
+# the netapi32 stand-in, which Mono loads for netapi32.dll, naming the network's domains
+mkdir -p "$BRIMEBEX_TEST_RUN/native"
+cc -shared -fPIC -O2 -o "$BRIMEBEX_TEST_RUN/native/libnetapi32.so" stubs/netapi32/netapi32.c
+export LD_LIBRARY_PATH="$BRIMEBEX_TEST_RUN/native${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+export NETAPI32_DOMAINS="TEST,GHOST"
 
 pids=""
 pgdata=""

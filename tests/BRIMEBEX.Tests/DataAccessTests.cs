@@ -158,10 +158,29 @@ namespace BRIMEBEX.Tests
         }
     }
 
+    /// <summary>The domains row, deployed as a caller deploys it: encrypted by CryptographyHelper.</summary>
+    internal static class Deployment
+    {
+        private static bool _deployed;
+
+        public static void EnsureDomains()
+        {
+            if (_deployed)
+                return;
+            using (ProductDAL dal = new ProductDAL())
+            {
+                dal.Run("DELETE FROM secman.domain");
+                dal.InsertDomain("TEST", "LDAP://127.0.0.1", "admin", "admin-password");
+            }
+            _deployed = true;
+        }
+    }
+
     public class DataAccessTests
     {
         static DataAccessTests()
         {
+            Deployment.EnsureDomains();
             using (ProductDAL dal = new ProductDAL())
             {
                 dal.Run("DROP TABLE IF EXISTS product CASCADE");
@@ -173,10 +192,6 @@ namespace BRIMEBEX.Tests
                 dal.Run("CREATE OR REPLACE PROCEDURE product_stats(minimum numeric, INOUT total integer, INOUT return_value integer) LANGUAGE plpgsql AS $$ BEGIN SELECT count(*) INTO total FROM product WHERE price >= minimum; return_value := 7; END $$");
                 dal.AddProductByParameters("Apple", 1.25m);
                 dal.AddProductByParameters("Pear", 2.50m);
-
-                // the domains row, deployed as a caller deploys it: encrypted by CryptographyHelper
-                dal.Run("DELETE FROM secman.domain");
-                dal.InsertDomain("TEST", "LDAP://127.0.0.1/DC=test,DC=local", "CN=admin,DC=test,DC=local", "admin-password");
             }
         }
 
@@ -320,7 +335,7 @@ namespace BRIMEBEX.Tests
             System.Collections.IDictionary domains = (System.Collections.IDictionary)bpcType
                 .GetMethod("GetAllDomains", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bpc, null);
             Assert.True(domains.Contains("TEST"));
-            Assert.Equal(BRIMEBEX.Security.Cryptography.CryptographyHelper.Encrypt("LDAP://127.0.0.1/DC=test,DC=local"),
+            Assert.Equal(BRIMEBEX.Security.Cryptography.CryptographyHelper.Encrypt("LDAP://127.0.0.1"),
                 ((BRIMEBEX.Security.BusinessEntities.IADLookup)domains["TEST"]).EncryptedLDAPPath);
         }
     }

@@ -384,9 +384,9 @@ namespace BRIMEBEX.Security.ActiveDirectory
 					{
 						foreach (object member in (IEnumerable)members)
 						{
-							using (DirectoryEntry objectEntry = Utils.GetDirectoryObject(domainName))
+							using (DirectoryEntry objectEntry = new DirectoryEntry(member))
 							{
-								string objectClass = Utils.GetProperty(objectEntry, "objectClass");
+								string objectClass = objectEntry.SchemaClassName;
 								if (objectClass == "user")
 								{
 									userCollection.Add(PopulateUser(objectEntry, domainName));
@@ -443,8 +443,8 @@ namespace BRIMEBEX.Security.ActiveDirectory
 
 				foreach (object member in (IEnumerable)members)
 				{
-					DirectoryEntry entry = Utils.GetDirectoryObject(domainName);
-					string objectClass = Utils.GetProperty(entry, "objectClass");
+					DirectoryEntry entry = new DirectoryEntry(member);
+					string objectClass = entry.SchemaClassName;
 					if (objectClass == "user")
 					{
 						users.Add(PopulateUser(entry, domainName));

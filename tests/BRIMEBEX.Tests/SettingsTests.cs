@@ -25,6 +25,41 @@ namespace BRIMEBEX.Tests
         }
 
         [Fact]
+        public void CheckWebConfigNamesWhatIsMissingOrInvalid()
+        {
+            Assert.Equal("The following key(s) are missing or invalid in web.config : ApplicationName ,ApplicationDisplayName ,ExceptionEmailTo ,WebsiteEmailAddress ,Environment ",
+                CheckWebConfigWith("<add key='Library' value='lib' /><add key='Environment' value='moon' />"));
+            Assert.Equal("UI_LeftPanelWidth + UI_RightPanelWidth must = 100%",
+                CheckWebConfigWith("<add key='ApplicationName' value='a' /><add key='ApplicationDisplayName' value='a' />"
+                    + "<add key='Library' value='lib' /><add key='ExceptionEmailTo' value='a' /><add key='WebsiteEmailAddress' value='a' />"
+                    + "<add key='Environment' value='prod' /><add key='UI_LeftPanelWidth' value='50%' /><add key='UI_RightPanelWidth' value='40%' />"));
+        }
+
+        /// <summary>Runs CheckWebConfig in a domain of its own whose configuration holds these appSettings.</summary>
+        private static string CheckWebConfigWith(string appSettings)
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "<configuration><appSettings>" + appSettings + "</appSettings></configuration>");
+            System.AppDomainSetup setup = System.AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = file;
+            System.AppDomain domain = System.AppDomain.CreateDomain("settings", null, setup);
+            try
+            {
+                domain.DoCallBack(() =>
+                {
+                    try { ApplicationSettings.CheckWebConfig(); }
+                    catch (System.Exception e) { System.AppDomain.CurrentDomain.SetData("error", e.Message); }
+                });
+                return (string)domain.GetData("error");
+            }
+            finally
+            {
+                System.AppDomain.Unload(domain);
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ConnectionStringsAreDecryptedWhenTheyCanBe()
         {
             Assert.Equal("Server=plain", ApplicationSettings.ConnectionString);

@@ -123,6 +123,7 @@ namespace BRIMEBEX
             get
             {
                 string value = getAppSetting("Library");
+                if (value == null) return null;
 
                 while (value.EndsWith("/")) { value = value.TrimEnd('/'); }
                 while (value.EndsWith("\\")) { value = value.TrimEnd('\\'); }
@@ -167,7 +168,7 @@ namespace BRIMEBEX
             {
                 try
                 {
-                    return Convert.ToInt32(getAppSetting("SQLTimeout"));
+                    return Convert.ToInt32(getRequiredAppSetting("SQLTimeout"));
                 }
                 catch
                 {
@@ -202,7 +203,7 @@ namespace BRIMEBEX
             {
                 try
                 {
-                    return getAppSetting("UI_LeftPanelWidth");
+                    return getRequiredAppSetting("UI_LeftPanelWidth");
                 }
                 catch
                 {
@@ -217,7 +218,7 @@ namespace BRIMEBEX
             {
                 try
                 {
-                    return getAppSetting("UI_RightPanelWidth");
+                    return getRequiredAppSetting("UI_RightPanelWidth");
                 }
                 catch
                 {
@@ -231,7 +232,7 @@ namespace BRIMEBEX
             {
                 try
                 {
-                    return getAppSetting("ReportCache");
+                    return getRequiredAppSetting("ReportCache");
                 }
                 catch
                 {
@@ -246,7 +247,7 @@ namespace BRIMEBEX
             {
                 try
                 {
-                    return getAppSetting("TemplateFolder");
+                    return getRequiredAppSetting("TemplateFolder");
                 }
                 catch
                 {
@@ -295,6 +296,14 @@ namespace BRIMEBEX
             {
                 return null;
             }
+        }
+
+        /// <summary>The appSetting's value; throws when the key is missing, so that the caller's coded default applies.</summary>
+        private static string getRequiredAppSetting(string pKeyName)
+        {
+            string value = getAppSetting(pKeyName);
+            if (value == null) throw new ConfigurationErrorsException("The appSetting " + pKeyName + " is missing");
+            return value;
         }
 
         public static string getConnectionString(string pKeyName)

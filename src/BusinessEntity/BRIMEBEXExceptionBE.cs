@@ -46,7 +46,7 @@ namespace BRIMEBEX.BusinessEntity
             this.LocalAddress = httpContext.Request.ServerVariables["LOCAL_ADDR"];
             this.RemoteAddress = httpContext.Request.ServerVariables["REMOTE_ADDR"];
             this.HTTPUserAgent = httpContext.Request.ServerVariables["HTTP_USER_AGENT"];
-            this.URL = HttpContext.Current.Request.Url.ToString();
+            this.URL = httpContext.Request.Url.ToString();
 
 
 

@@ -80,6 +80,7 @@ namespace BRIMEBEX.BusinessEntity {
 
         /// <summary>The event that can be linked to, to create event
         /// driven business logic</summary>
+        [field: NonSerialized]
         public event PropertyChangedDelegate OnPropertyChanged; //return property, oldvalue, newvalue
 
         /// <summary>Protected method to invoke the OnPropertyChange event</summary>
@@ -87,7 +88,7 @@ namespace BRIMEBEX.BusinessEntity {
         /// <param name="newValue">The property's new value</param>
         protected void InvokePropertyChange(string propertyName, object newValue)
         {
-            this.InvokePropertyChange(propertyName, null, newValue);
+            this.InvokePropertyChange(propertyName, OldPropertyValue, newValue);
         }
 
         /// <summary>Protected method to invoke the OnPropertyChange event</summary>

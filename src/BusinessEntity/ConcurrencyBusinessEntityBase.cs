@@ -2,6 +2,7 @@ using System;
 
 namespace BRIMEBEX.BusinessEntity
 {
+    [Serializable]
     public class ConcurrencyBusinessEntityBase<T> : GenericBusinessEntityBase<T>, IConcurrencyBusinessEntity<T>
     {
         private DateTime _processDateTime;

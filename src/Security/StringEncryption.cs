@@ -43,11 +43,11 @@ namespace BRIMEBEX.Security
 			if ((mCryptoService.LegalKeySizes.Length > 0))
 			{
 				int lKeySize = mCryptoService.LegalKeySizes[0].MinSize;
-				while ((pKey.Length * 8) > lKeySize)
+				while ((pKey.Length * 8) > lKeySize && lKeySize < mCryptoService.LegalKeySizes[0].MaxSize)
 				{
 					lKeySize = lKeySize + mCryptoService.LegalKeySizes[0].SkipSize;
 				}
-				sTemp = pKey.PadRight((lKeySize / 8), ' ');
+				sTemp = pKey.PadRight((lKeySize / 8), ' ').Substring(0, lKeySize / 8);
 			}
 			else
 			{
@@ -57,6 +57,14 @@ namespace BRIMEBEX.Security
 			return ASCIIEncoding.ASCII.GetBytes(sTemp);
 		}
 
+		/// <summary>One block of the key's bytes, zero-filled where the key is shorter than a block.</summary>
+		private byte[] GetLegalIV(byte[] pKey) 
+		{
+			byte[] bIV = new byte[mCryptoService.BlockSize / 8];
+			Array.Copy(pKey, bIV, Math.Min(pKey.Length, bIV.Length));
+			return bIV;
+		}
+
 		private string EncryptMain(string Key, string Source) 
 		{
 			byte[] bIn = ASCIIEncoding.ASCII.GetBytes(Source);
@@ -64,7 +72,7 @@ namespace BRIMEBEX.Security
 			byte[] bKey = this.GetLegalKey(Key);
 
             this.mCryptoService.Key = bKey;
-            this.mCryptoService.IV = bKey;
+            this.mCryptoService.IV = this.GetLegalIV(bKey);
 			ICryptoTransform encryptor = this.mCryptoService.CreateEncryptor();
 			CryptoStream cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write);
 			cs.Write(bIn, 0, bIn.Length);
@@ -82,7 +90,7 @@ namespace BRIMEBEX.Security
 			MemoryStream ms = new MemoryStream(bTemp, 0, bTemp.Length);
 			byte[] bKey = this.GetLegalKey(Key);
             this.mCryptoService.Key = bKey;
-            this.mCryptoService.IV = bKey;
+            this.mCryptoService.IV = this.GetLegalIV(bKey);
 			ICryptoTransform encryptor = mCryptoService.CreateDecryptor();
 			CryptoStream cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Read);
 			StreamReader sr = new StreamReader(cs);

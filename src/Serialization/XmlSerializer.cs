@@ -104,15 +104,8 @@ namespace BRIMEBEX.Serialization
             XmlWriter xmlWriter = XmlWriter.Create(xmlTextWriter);
             XmlDictionaryWriter writer = XmlDictionaryWriter.CreateDictionaryWriter(xmlWriter);
 
-            XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
-            // Mapping the empty prefix to the empty namespace stops XmlSerializer from adding xsi
-            // and xsd declarations to the root element.
-            ns.Add("", "");
-
-            // The text comes from XmlSerializer, so it follows XmlSerializer's naming rules for
-            // TEntity.
-            System.Xml.Serialization.XmlSerializer newSer = new System.Xml.Serialization.XmlSerializer(typeof(TEntity));
-            newSer.Serialize(writer, entity, ns);
+            ser.WriteObject(writer, entity);
+            writer.Flush();
 
             return sb.ToString();
         }

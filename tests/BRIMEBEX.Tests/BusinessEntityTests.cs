@@ -36,10 +36,11 @@ namespace BRIMEBEX.Tests
         {
             Customer customer = new Customer();
             List<string> changes = new List<string>();
-            customer.OnPropertyChanged += (name, oldValue, newValue) => changes.Add(name + "=" + newValue);
+            customer.OnPropertyChanged += (name, oldValue, newValue) => changes.Add(name + ":" + oldValue + ">" + newValue);
+            customer.ID = 5;
             customer.ID = 7;
             customer.LastUpdate = new DateTime(2020, 1, 2);
-            Assert.Equal(new[] { "ID=7", "LastUpdate=" + new DateTime(2020, 1, 2) }, changes);
+            Assert.Equal(new[] { "ID:0>5", "ID:5>7", "LastUpdate:" + DateTime.MinValue + ">" + new DateTime(2020, 1, 2) }, changes);
         }
 
         [Fact]
@@ -51,6 +52,15 @@ namespace BRIMEBEX.Tests
             Assert.Equal(3, copy.ID);
             Assert.Equal("Ann", copy.Name);
             Assert.Equal(customer.LastUpdate, copy.LastUpdate);
+
+            // a concurrency entity, with a subscriber that is not serializable: the data is copied, not the subscriber
+            int changes = 0;
+            Stock stock = new Stock { ID = 9, TableName = "Stock" };
+            stock.OnPropertyChanged += (name, oldValue, newValue) => changes++;
+            Stock stockCopy = (Stock)stock.Clone();
+            Assert.Equal("Stock", stockCopy.TableName);
+            stockCopy.ID = 10;
+            Assert.Equal(0, changes);
         }
 
         [Fact]
@@ -177,22 +187,15 @@ namespace BRIMEBEX.Tests
             // Mono's HttpCookie reads the web configuration of the current context, which a
             // request outside a hosted application has not got: parse the cookies first.
             Assert.Equal(1, context.Request.Cookies.Count);
-            HttpContext.Current = context;
-            try
-            {
-                BRIMEBEXExceptionBE be = new BRIMEBEXExceptionBE(context);
-                Assert.Same(error, be.LastException);
-                Assert.Equal("POST", be.RequestMethod);
-                Assert.Equal("tester", be.HTTPUserAgent);
-                Assert.Contains("/app/page.aspx", be.URL);
-                Assert.Equal("Name:name;Value:Ann\rName:age;Value:30\r", be.FormVariables);
-                Assert.StartsWith("Name:session;Value:abc;", be.Cookies);
-                Assert.Contains("REQUEST_METHOD:POST\r", be.ServerVariables);
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
+            // a captured context, which is not the current one
+            BRIMEBEXExceptionBE be = new BRIMEBEXExceptionBE(context);
+            Assert.Same(error, be.LastException);
+            Assert.Equal("POST", be.RequestMethod);
+            Assert.Equal("tester", be.HTTPUserAgent);
+            Assert.Contains("/app/page.aspx", be.URL);
+            Assert.Equal("Name:name;Value:Ann\rName:age;Value:30\r", be.FormVariables);
+            Assert.StartsWith("Name:session;Value:abc;", be.Cookies);
+            Assert.Contains("REQUEST_METHOD:POST\r", be.ServerVariables);
         }
     }
 }

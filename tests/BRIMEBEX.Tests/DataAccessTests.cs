@@ -18,6 +18,7 @@ namespace BRIMEBEX.Tests
         public decimal Price;
     }
 
+    [Serializable]
     public class Stock : ConcurrencyBusinessEntityBase<int>
     {
     }

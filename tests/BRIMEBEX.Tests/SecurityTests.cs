@@ -22,15 +22,20 @@ namespace BRIMEBEX.Tests
         }
 
         [Theory]
-        [InlineData(SymmeticProvider.DES)]
-        [InlineData(SymmeticProvider.RC2)]
-        [InlineData(SymmeticProvider.Rijndael)]
-        public void StringEncryptionProvidersRoundTrip(SymmeticProvider provider)
+        [InlineData(SymmeticProvider.DES, "DLSJhd1ekDt9Xxxwr5LTxQ==")]
+        [InlineData(SymmeticProvider.RC2, "a53fFaOUiqloj2f0DG05og==")]
+        [InlineData(SymmeticProvider.Rijndael, "ss85s2Lm4eOn60bnit6kzw==")]
+        public void StringEncryptionProvidersRoundTrip(SymmeticProvider provider, string eightCharacterKeyCipher)
         {
             StringEncryption encryption = new StringEncryption(provider);
             string cipher = encryption.Encrypt("pass-key", "hello provider");
+            Assert.Equal(eightCharacterKeyCipher, cipher);
             Assert.Equal("hello provider", new StringEncryption(provider).Decrypt("pass-key", cipher));
             Assert.NotEqual(cipher, new StringEncryption().Encrypt("pass-key", "hello provider"));
+
+            // keys longer than the largest legal size, and shorter than a block
+            foreach (string key in new[] { "a-key-of-21-character", "winter" })
+                Assert.Equal("hello provider", encryption.Decrypt(key, encryption.Encrypt(key, "hello provider")));
         }
 
         [Fact]

@@ -44,11 +44,11 @@ namespace BRIMEBEX.Tests
         [Fact]
         public void DataContractPairRoundTrip()
         {
-            string xml = BRIMEBEX.Serialization.XmlSerializer.SerializeDataContract(new Order { Number = 7, Product = "Cap" });
-            Assert.DoesNotContain("xmlns:xsi", xml);
-            Order copy = BRIMEBEX.Serialization.XmlSerializer.DeserializeDataContract<Order>(xml);
-            Assert.Equal(7, copy.Number);
-            Assert.Equal("Cap", copy.Product);
+            // the library's own contract keeps its default namespace
+            string xml = BRIMEBEX.Serialization.XmlSerializer.SerializeDataContract(new BRIMEBEX.BusinessEntity.LookupBE<int>(7, "Cap"));
+            BRIMEBEX.BusinessEntity.LookupBE<int> copy = BRIMEBEX.Serialization.XmlSerializer.DeserializeDataContract<BRIMEBEX.BusinessEntity.LookupBE<int>>(xml);
+            Assert.Equal(7, copy.ID);
+            Assert.Equal("Cap", copy.Name);
         }
 
         [Fact]

@@ -24,19 +24,36 @@ namespace BRIMEBEX.Tests
             Assert.Equal("", ApplicationSettings.currentSessionID);
         }
 
+        private const string RequiredKeys = "<add key='ApplicationName' value='a' /><add key='ApplicationDisplayName' value='a' />"
+            + "<add key='Library' value='lib' /><add key='ExceptionEmailTo' value='a' /><add key='WebsiteEmailAddress' value='a' /><add key='Environment' value='prod' />";
+
         [Fact]
         public void CheckWebConfigNamesWhatIsMissingOrInvalid()
         {
-            Assert.Equal("The following key(s) are missing or invalid in web.config : ApplicationName ,ApplicationDisplayName ,ExceptionEmailTo ,WebsiteEmailAddress ,Environment ",
-                CheckWebConfigWith("<add key='Library' value='lib' /><add key='Environment' value='moon' />"));
+            Assert.Equal("The following key(s) are missing or invalid in web.config : ApplicationName ,ApplicationDisplayName ,Library ,ExceptionEmailTo ,WebsiteEmailAddress ,Environment ",
+                CheckWebConfigWith("<add key='Environment' value='moon' />"));
             Assert.Equal("UI_LeftPanelWidth + UI_RightPanelWidth must = 100%",
-                CheckWebConfigWith("<add key='ApplicationName' value='a' /><add key='ApplicationDisplayName' value='a' />"
-                    + "<add key='Library' value='lib' /><add key='ExceptionEmailTo' value='a' /><add key='WebsiteEmailAddress' value='a' />"
-                    + "<add key='Environment' value='prod' /><add key='UI_LeftPanelWidth' value='50%' /><add key='UI_RightPanelWidth' value='40%' />"));
+                CheckWebConfigWith(RequiredKeys + "<add key='UI_LeftPanelWidth' value='50%' /><add key='UI_RightPanelWidth' value='40%' />"));
         }
 
-        /// <summary>Runs CheckWebConfig in a domain of its own whose configuration holds these appSettings.</summary>
+        [Fact]
+        public void MissingKeysGiveTheCodedDefaults()
+        {
+            Assert.Equal("checked 7200 65% 35% \\ReportCache\\ \\Templates\\", InDomainWith(RequiredKeys, () =>
+            {
+                ApplicationSettings.CheckWebConfig();
+                return "checked " + ApplicationSettings.SQLTimeout + " " + ApplicationSettings.WEB_LeftPanelWidth + " " + ApplicationSettings.WEB_RightPanelWidth
+                    + " " + ApplicationSettings.ReportCacheFolder + " " + ApplicationSettings.TemplateFolder;
+            }));
+        }
+
         private static string CheckWebConfigWith(string appSettings)
+        {
+            return InDomainWith(appSettings, () => { ApplicationSettings.CheckWebConfig(); return null; });
+        }
+
+        /// <summary>Runs read in a domain of its own whose configuration holds these appSettings; gives what it returns or the message of what it throws.</summary>
+        private static string InDomainWith(string appSettings, System.Func<string> read)
         {
             string file = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(file, "<configuration><appSettings>" + appSettings + "</appSettings></configuration>");
@@ -45,12 +62,14 @@ namespace BRIMEBEX.Tests
             System.AppDomain domain = System.AppDomain.CreateDomain("settings", null, setup);
             try
             {
+                domain.SetData("read", read);
                 domain.DoCallBack(() =>
                 {
-                    try { ApplicationSettings.CheckWebConfig(); }
-                    catch (System.Exception e) { System.AppDomain.CurrentDomain.SetData("error", e.Message); }
+                    System.AppDomain current = System.AppDomain.CurrentDomain;
+                    try { current.SetData("result", ((System.Func<string>)current.GetData("read"))()); }
+                    catch (System.Exception e) { current.SetData("result", e.Message); }
                 });
-                return (string)domain.GetData("error");
+                return (string)domain.GetData("result");
             }
             finally
             {

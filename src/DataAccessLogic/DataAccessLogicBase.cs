@@ -10,6 +10,7 @@ using BRIMEBEX.Helpers.Oracle;
 
 using System.Xml;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 
 namespace BRIMEBEX.DataAccessLogic
 {
@@ -869,7 +870,7 @@ namespace BRIMEBEX.DataAccessLogic
 
         protected float FieldToFloat(object fieldValue)
         {
-            if (fieldValue == null)
+            if (fieldValue == null || Convert.IsDBNull(fieldValue))
                 return 0;
 
             return Convert.ToSingle(fieldValue);
@@ -898,6 +899,8 @@ namespace BRIMEBEX.DataAccessLogic
 
         protected char FieldToChar(object fieldValue)
         {
+            if (fieldValue is string)
+                return FieldToChar((string)fieldValue);
             return GetFieldValue<char>(fieldValue, ' ');
         }
 
@@ -998,7 +1001,7 @@ namespace BRIMEBEX.DataAccessLogic
                 throw new ConcurrencyException(ErrorMessages.ConcurrencyConflict);
             }
 
-            concurrencyEntity.LastUpdate = DateTime.Now;
+            concurrencyEntity.LastUpdate = new SqlDateTime(DateTime.Now).Value;
 
             UpdateLastProcessDateTime(concurrencyEntity);
         }
@@ -1013,6 +1016,7 @@ namespace BRIMEBEX.DataAccessLogic
         {
             ClearAllParameters();
             CommandText = "spu_SetConcurrency";
+            CommandType = CommandType.StoredProcedure;
 
             AddInParameter("@TableName", SqlDbType.VarChar, concurrencyEntity.TableName);
             AddInParameter("@PrimaryKeyName", SqlDbType.VarChar, concurrencyEntity.PrimaryKeyName);
@@ -1026,6 +1030,7 @@ namespace BRIMEBEX.DataAccessLogic
         {
             ClearAllParameters();
             CommandText = "sps_CheckConcurrency";
+            CommandType = CommandType.StoredProcedure;
             AddInParameter("@TableName", SqlDbType.VarChar, concurrencyEntity.TableName);
             AddInParameter("@PrimaryKeyName", SqlDbType.VarChar, concurrencyEntity.PrimaryKeyName);
             AddInParameter("@PrimaryKeyValue", SqlDbType.Int, concurrencyEntity.ID);

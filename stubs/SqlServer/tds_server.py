@@ -123,7 +123,7 @@ class Column:
             scale = max([-v.as_tuple().exponent for v in values if isinstance(v, decimal.Decimal) and v.is_finite()] + [0])
             return Column('decimal', 17, 38, min(scale, 38))
         if name in ('DATETIME', 'DATETIMETZ', 'DATE'):
-            return Column('datetime2', 7)
+            return Column('datetime2', scale=7)
         if name == 'BINARY':
             return Column('binary', MAX)
         return Column('text', MAX)
@@ -291,7 +291,8 @@ class Reader:
                     days, minutes = struct.unpack('<HH', raw)
                     return datetime.datetime(1900, 1, 1) + datetime.timedelta(days=days, minutes=minutes)
                 days, ticks = struct.unpack('<iI', raw)
-                return datetime.datetime(1900, 1, 1) + datetime.timedelta(days=days, microseconds=round(ticks * 10 ** 6 / 300))
+                # kept in 1/300 s, and read as SqlClient reads it: to the nearest millisecond
+                return datetime.datetime(1900, 1, 1) + datetime.timedelta(days=days, milliseconds=(ticks * 20 + 3) // 6)
             days = int.from_bytes(raw[-3:], 'little')
             date = datetime.date(1, 1, 1) + datetime.timedelta(days=days)
             if kind == 'date':

@@ -124,6 +124,15 @@ namespace BRIMEBEX.Tests
             return names.ToArray();
         }
         public void Check(Stock stock) { CheckConcurrency(stock); }
+        public DateTime DateTimeRoundTrip(DateTime value) { return ExecuteScalar<DateTime>("SELECT @at", CommandType.Text, new SqlParameter("@at", value)); }
+        public string CharAndFloat()
+        {
+            using (IDataReader reader = ExecuteReader("SELECT 'B'::char(1) AS grade, NULL::real AS weight, 2.5::real AS height", CommandType.Text))
+            {
+                reader.Read();
+                return FieldToChar(reader["grade"]) + " " + FieldToFloat(reader["weight"]) + " " + FieldToFloat(reader["height"]);
+            }
+        }
         public string Pascal(string text) { return PascalFormat(text); }
         public int Conversions()
         {
@@ -277,16 +286,18 @@ namespace BRIMEBEX.Tests
             {
                 Stock stock = new Stock { ID = new Random().Next(1, int.MaxValue), TableName = "Stock", PrimaryKeyName = "StockID" };
                 stock.LastUpdate = DateTime.Now;
-                dal.Check(stock);
+                // saved again and again, unchanged, with text commands between on the same DAL
+                for (int i = 0; i < 10; i++)
+                {
+                    dal.Run("SELECT 1");
+                    dal.Check(stock);
+                }
                 DateTime stamped = stock.LastUpdate;
                 Assert.True(stamped > DateTime.Now.AddMinutes(-1));
 
-                Stock stale = new Stock { ID = stock.ID, TableName = "Stock", PrimaryKeyName = "StockID", LastUpdate = stamped.AddDays(-1) };
+                Stock stale = new Stock { ID = stock.ID, TableName = "Stock", PrimaryKeyName = "StockID", LastUpdate = stamped.AddMilliseconds(-10) };
                 ConcurrencyException e = Assert.Throws<ConcurrencyException>(() => dal.Check(stale));
                 Assert.Equal(ErrorMessages.ConcurrencyConflict, e.Message);
-
-                stock.LastUpdate = stamped.AddSeconds(1);
-                dal.Check(stock);
 
                 Assert.Throws<ArgumentOutOfRangeException>(() => dal.Check(new Stock { TableName = "Stock", PrimaryKeyName = "StockID" }));
                 Assert.Throws<ArgumentNullException>(() => dal.Check(new Stock { LastUpdate = DateTime.Now, PrimaryKeyName = "StockID" }));
@@ -323,6 +334,9 @@ namespace BRIMEBEX.Tests
                 Assert.Equal(" Hello World", dal.Pascal("hELLO wORLD"));
                 Assert.Equal("", dal.Pascal(""));
                 Assert.Equal(7, dal.Conversions());
+                Assert.Equal("B 0 2.5", dal.CharAndFloat());
+                // a date-time keeps its fraction of a second through a write and a read
+                Assert.Equal(new DateTime(2020, 1, 2, 6, 0, 0, 250), dal.DateTimeRoundTrip(new DateTime(2020, 1, 2, 6, 0, 0, 250)));
             }
             using (ProductDAL unset = new ProductDAL { ConnectionString = "" })
                 Assert.Throws<MissingMemberException>(() => unset.Run("SELECT 1"));

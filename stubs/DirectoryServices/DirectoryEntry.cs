@@ -23,6 +23,7 @@ namespace System.DirectoryServices
         private readonly string _password;
         private StoredEntry _entry;
         private bool _isNew;
+        private bool _bound;
 
         public DirectoryEntry(string path, string username, string password, AuthenticationTypes authenticationType)
         {
@@ -32,7 +33,6 @@ namespace System.DirectoryServices
             _target = slash < 0 ? null : rest.Substring(slash + 1);
             _userName = username;
             _password = password;
-            DirectoryStore.Authenticate(username, password);
         }
 
         /// <summary>Wraps a member object that Invoke("Members") hands out.</summary>
@@ -55,10 +55,16 @@ namespace System.DirectoryServices
             _isNew = true;
         }
 
+        /// <summary>The entry, bound on first use: the user name and password are checked then, as a directory checks them.</summary>
         internal StoredEntry Entry
         {
             get
             {
+                if (!_bound)
+                {
+                    DirectoryStore.Authenticate(_userName, _password);
+                    _bound = true;
+                }
                 if (_entry == null)
                 {
                     _entry = DirectoryStore.Find(DirectoryStore.Load(), _target);
@@ -67,6 +73,11 @@ namespace System.DirectoryServices
                 }
                 return _entry;
             }
+        }
+
+        public object NativeObject
+        {
+            get { return Entry; }
         }
 
         internal string Server

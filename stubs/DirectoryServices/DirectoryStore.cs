@@ -6,7 +6,8 @@
  * dn="..."> each, holding its attributes as <attribute name="..." type="string|int|binary"> with
  * one <value> a value (binary ones in base64). Like a directory it keeps distinguishedName, name
  * and memberOf (from the groups' member lists) itself, gives new entries a SID under the domain's
- * own, and checks the user name and password of each bind against the users' userPassword.
+ * own, and checks the user name and password of each bind, on an entry's first use, against the
+ * users' userPassword.
  */
 using System.Collections.Generic;
 using System.Configuration;

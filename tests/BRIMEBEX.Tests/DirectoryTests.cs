@@ -62,6 +62,9 @@ namespace BRIMEBEX.Tests
             Assert.Equal(all.Count, all.FindByDomain("securities").Count);
 
             Assert.Equal("", ActiveDirectoryManager.GetUsersByFirstName(true, "", Domain).First(u => u.UserName == "jsmith").Email);
+            Assert.Equal(new[] { "bjones" }, Names(ActiveDirectoryManager.GetUsersByFirstName(true, "bo", Domain)));
+            Assert.Equal(new[] { "jsmith" }, Names(ActiveDirectoryManager.GetUsers(true, "js", Domain)));
+            Assert.Equal(all.Count, ActiveDirectoryManager.GetUsers(true, "", Domain).Count);
             Assert.Equal(new[] { "jsmith" }, Names(ActiveDirectoryManager.GetUsersByLastName(true, "smi", Domain)));
             Assert.Equal(new[] { "jsmith" }, Names(ActiveDirectoryManager.GetUserBySID(true, JohnSid, Domain)));
         }
@@ -76,21 +79,23 @@ namespace BRIMEBEX.Tests
             user.IsAccountActive = true;
             Assert.True(ActiveDirectoryManager.Persist(user, Domain));
 
-            ADUser stored = ActiveDirectoryManager.GetUser(UserLookupFilterType.PrincipalName, "newbie", Domain);
+            ADUser stored = ActiveDirectoryManager.GetUser(UserLookupFilterType.UserName, "newbie", Domain);
             Assert.Equal("CN=newbie," + Users, stored.DistinguishedName, StringComparer.OrdinalIgnoreCase);
             Assert.Equal("newbie@test.local", stored.Email);
             Assert.True(stored.IsAccountActive);
             Assert.StartsWith("S-1-5-21-1000-2000-3000-", stored.SID);
-            // it has no account name to be found by
-            Assert.False(ActiveDirectoryManager.Persist(stored, Domain));
+            // it has the configured new-user password
+            Assert.Equal(LoginResult.LOGIN_OK, ActiveDirectoryManager.Login("newbie", "New-user-1", Domain));
+            stored.Title = "Trainee";
+            Assert.True(ActiveDirectoryManager.Persist(stored, Domain));
 
             ADUser john = ActiveDirectoryManager.GetUser(UserLookupFilterType.UserName, "jsmith", Domain);
             john.Title = "Manager";
             Assert.True(ActiveDirectoryManager.Persist(john, Domain));
             Assert.Equal("Manager", ActiveDirectoryManager.GetUser(UserLookupFilterType.UserName, "jsmith", Domain).Title);
 
-            ActiveDirectoryManager.DeleteUser(UserLookupFilterType.PrincipalName, "newbie", Domain);
-            Assert.False(ActiveDirectoryManager.UserExists(UserLookupFilterType.PrincipalName, "newbie", Domain));
+            ActiveDirectoryManager.DeleteUser(UserLookupFilterType.UserName, "newbie", Domain);
+            Assert.False(ActiveDirectoryManager.UserExists(UserLookupFilterType.UserName, "newbie", Domain));
         }
 
         [Fact]
@@ -101,8 +106,10 @@ namespace BRIMEBEX.Tests
             Assert.Equal(LoginResult.LOGIN_USER_DOESNT_EXIST, ActiveDirectoryManager.Login("jsmith", "wrong", Domain));
             Assert.Equal(LoginResult.LOGIN_USER_DOESNT_EXIST, ActiveDirectoryManager.Login("nobody", "secret-1", Domain));
             Assert.False(ActiveDirectoryManager.IsUserValid("NOSUCHDOMAIN", "jsmith", "secret-1"));
+            Assert.True(ActiveDirectoryManager.IsUserValid(Domain, "jsmith", "secret-1"));
+            Assert.False(ActiveDirectoryManager.IsUserValid(Domain, "jsmith", "wrong"));
             Assert.True(ActiveDirectoryManager.IsValidCredentials("LDAP://127.0.0.1", "jsmith", "secret-1"));
-            Assert.ThrowsAny<Exception>(() => ActiveDirectoryManager.IsValidCredentials("LDAP://127.0.0.1", "jsmith", "wrong"));
+            Assert.False(ActiveDirectoryManager.IsValidCredentials("LDAP://127.0.0.1", "jsmith", "wrong"));
 
             ActiveDirectoryManager.EnableUserAccount(UserLookupFilterType.UserName, "bjones", Domain);
             Assert.Equal(LoginResult.LOGIN_OK, ActiveDirectoryManager.Login("bjones", "secret-2", Domain));
@@ -124,6 +131,9 @@ namespace BRIMEBEX.Tests
             Assert.True(ActiveDirectoryManager.Persist(group, Domain));
             Group stored = ActiveDirectoryManager.GetGroup("Auditors", Domain);
             Assert.Equal("Audit", stored.Description);
+            System.DirectoryServices.DirectoryEntry entry = new System.DirectoryServices.DirectoryEntry(
+                "LDAP://127.0.0.1/CN=Auditors,DC=test,DC=local", "admin", "admin-password", System.DirectoryServices.AuthenticationTypes.Secure);
+            Assert.Equal(-2147483646, entry.Properties["groupType"].Value);
             Assert.StartsWith("S-1-5-21-1000-2000-3000-", stored.SID);
             stored.Description = "Internal audit";
             Assert.True(ActiveDirectoryManager.Persist(stored, Domain));

@@ -134,7 +134,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		public static ADUserCollection GetUsers(bool lightWeight, string name, string domainName)
 		{
 			string escapedName = EscapeLdapFilterValue(name);
-			var ldapFilter = "(&(objectCategory=person)(objectSid=" + escapedName + "*)(sAMAccountName=" + escapedName + "*))";
+			var ldapFilter = "(&(objectCategory=person)(objectSid=*)(sAMAccountName=" + escapedName + "*))";
 			using (SearchResultCollection directoryObjects = Utils.GetDirectoryObjects(ldapFilter, (lightWeight
 																										? LightWeightUserProperties
 																										: AllUserProperties), domainName))
@@ -185,7 +185,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		/// <returns>List(ADUser)</returns>
 		public static List<ADUser> GetUsersByFirstName(bool lightWeight, string firstName, string domainName)
 		{
-			return GetUsers(lightWeight, firstName, domainName);
+			return GetUsers(lightWeight, domainName).FindByFirstName(firstName);
 		}
 
 		/// <returns>List(ADUser)</returns>
@@ -239,7 +239,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 						Utils.GetDirectoryObject(CryptographyHelper.Decrypt(lookupInfo.EncryptedLDAPPath), userName,
 												 password))
 				{
-					return (entry != null);
+					return (entry.NativeObject != null);
 				}
 			}
 			catch (Exception)
@@ -494,7 +494,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 				// Creating a new user in Active Directory
 				var entryParent = Utils.GetDirectoryObject();
 				entry = entryParent.Children.Add(string.Format("cn={0}", user.UserName), "user");
-				Utils.SetProperty(entry, "UserPrincipalName", user.UserName);
+				Utils.SetProperty(entry, "sAMAccountName", user.UserName);
 			}
 			else
 			{
@@ -616,8 +616,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 
 			Utils.SetProperty(entry, "DisplayName", group.DisplayName);
 			Utils.SetProperty(entry, "Description", group.Description);
-			Utils.SetProperty(entry, "groupType",
-							  GroupScope.ADS_GROUP_TYPE_GLOBAL_GROUP.ToString());
+			entry.Properties["groupType"].Value = (int)GroupScope.ADS_GROUP_TYPE_GLOBAL_GROUP;
 			entry.CommitChanges();
 
 			if (group.SID == "-1")
@@ -726,7 +725,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		/// <summary>
 		/// Attempts to get a directory object based on supplied credentials.
 		/// 
-		/// The credentials are validated against the directory, and if the ADSI object is created
+		/// The credentials are validated against the directory, and if the ADSI object binds
 		/// successfully, then the credentials are valid.
 		/// </summary>
 		/// <param name="activeDirectoryPath"></param>
@@ -736,7 +735,14 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		{
 			using (DirectoryEntry entry = Utils.GetDirectoryObject(activeDirectoryPath, userName, password))
 			{
-				return (entry != null);
+				try
+				{
+					return (entry.NativeObject != null);
+				}
+				catch (System.Runtime.InteropServices.COMException)
+				{
+					return false;
+				}
 			}
 		}
 

@@ -2,9 +2,14 @@
  * Stand-in for the System.Messaging assembly of Microsoft Message Queuing (MSMQ), which no machine
  * here has. It holds only the types and members that BRIMEBEX calls. Each queue is a folder under
  * a root that the appSetting "MessageQueueRoot" gives (the system's temporary folder otherwise),
- * and each message a file in it, named so that the files sort in the order they were sent; so a
- * sender and a reader in two processes share a queue. Receive takes the first message away, Peek
- * reads it, and both throw MessageQueueException(IOTimeout) when none comes within the time-out.
+ * and each message a file in it, named so that the files sort in the order they are handed out:
+ * in a transactional queue the order they were sent, in any other higher priorities first, then
+ * the order they were sent; so a sender and a reader in two processes share a queue. A direct
+ * format name (FormatName:DIRECT=OS:.\private$
+ame) opens the queue of its path. Receive takes
+ * the first message away, Peek reads it, and both throw MessageQueueException(IOTimeout) when none
+ * comes within the time-out; every call on a queue that does not exist throws
+ * MessageQueueException(QueueNotFound).
  */
 using System.Collections.Generic;
 using System.Configuration;
@@ -31,7 +36,7 @@ namespace System.Messaging
 
     public enum MessageQueueErrorCode
     {
-        IOTimeout
+        IOTimeout, QueueNotFound
     }
 
     public class MessageQueueException : Exception
@@ -39,7 +44,8 @@ namespace System.Messaging
         private readonly MessageQueueErrorCode _errorCode;
 
         internal MessageQueueException(MessageQueueErrorCode errorCode)
-            : base("Timeout for the requested operation has expired.")
+            : base(errorCode == MessageQueueErrorCode.IOTimeout ? "Timeout for the requested operation has expired."
+                : "The queue does not exist or you do not have sufficient permissions to perform the operation.")
         {
             _errorCode = errorCode;
         }
@@ -61,6 +67,7 @@ namespace System.Messaging
         public object Body { get; set; }
         public Stream BodyStream { get; set; }
         public string Label { get; set; }
+        public MessagePriority Priority { get; set; } = MessagePriority.Normal;
         public bool UseDeadLetterQueue { get; set; }
     }
 
@@ -84,7 +91,20 @@ namespace System.Messaging
 
         private string LabelFile
         {
-            get { return Path.Combine(_folder, "queue.label"); }
+            get { return Path.Combine(Found(), "queue.label"); }
+        }
+
+        public bool Transactional
+        {
+            get { return File.Exists(Path.Combine(Found(), "queue.transactional")); }
+        }
+
+        /// <summary>The queue's folder; MSMQ's QueueNotFound when there is none.</summary>
+        private string Found()
+        {
+            if (!Directory.Exists(_folder))
+                throw new MessageQueueException(MessageQueueErrorCode.QueueNotFound);
+            return _folder;
         }
 
         public static bool Exists(string path)
@@ -95,6 +115,8 @@ namespace System.Messaging
         public static MessageQueue Create(string path, bool transactional)
         {
             Directory.CreateDirectory(Folder(path));
+            if (transactional)
+                File.WriteAllText(Path.Combine(Folder(path), "queue.transactional"), "");
             return new MessageQueue(path);
         }
 
@@ -113,7 +135,8 @@ namespace System.Messaging
             message.BodyStream.Position = 0;
             message.BodyStream.Read(body, 0, body.Length);
 
-            string name = DateTime.UtcNow.Ticks.ToString("D20") + "-" + Interlocked.Increment(ref _sent).ToString("D10")
+            string order = Transactional ? "" : (MessagePriority.Highest - message.Priority) + "-";
+            string name = order + DateTime.UtcNow.Ticks.ToString("D20") + "-" + Interlocked.Increment(ref _sent).ToString("D10")
                 + "-" + Guid.NewGuid().ToString("N");
             string temporary = Path.Combine(_folder, name + ".tmp");
             using (BinaryWriter writer = new BinaryWriter(File.Create(temporary)))
@@ -137,7 +160,7 @@ namespace System.Messaging
 
         public void Purge()
         {
-            foreach (string file in Directory.GetFiles(_folder, "*.msg"))
+            foreach (string file in Directory.GetFiles(Found(), "*.msg"))
                 File.Delete(file);
         }
 
@@ -146,7 +169,7 @@ namespace System.Messaging
             DateTime deadline = timeout == InfiniteTimeout ? DateTime.MaxValue : DateTime.UtcNow + timeout;
             while (true)
             {
-                List<string> files = new List<string>(Directory.GetFiles(_folder, "*.msg"));
+                List<string> files = new List<string>(Directory.GetFiles(Found(), "*.msg"));
                 files.Sort(StringComparer.Ordinal);
                 foreach (string file in files)
                 {
@@ -194,6 +217,9 @@ namespace System.Messaging
             string root = ConfigurationManager.AppSettings["MessageQueueRoot"];
             if (string.IsNullOrEmpty(root))
                 root = Path.Combine(Path.GetTempPath(), "message-queues");
+            const string direct = "FormatName:DIRECT=OS:";
+            if (path.StartsWith(direct, StringComparison.OrdinalIgnoreCase))
+                path = path.Substring(direct.Length);
             foreach (char invalid in Path.GetInvalidFileNameChars())
                 path = path.Replace(invalid, '_');
             return Path.Combine(root, path.Replace('\\', '_').Replace('$', '_').ToLowerInvariant());

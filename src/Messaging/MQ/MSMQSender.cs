@@ -55,7 +55,7 @@ namespace BRIMEBEX.Messaging.MQ
             writer.Write(bodyString);
             writer.Flush();
 
-            message.Body = bodyString;
+            message.Priority = priority;
             message.UseDeadLetterQueue = true;
 
             _messageQueue.Send(message, transactionType);
@@ -74,6 +74,7 @@ namespace BRIMEBEX.Messaging.MQ
             Message message = new Message();
             message.BodyStream = bodyString;
             message.Label = label;
+            message.Priority = priority;
             message.UseDeadLetterQueue = true;
             _messageQueue.Send(message, transactionType);
         }
@@ -87,6 +88,7 @@ namespace BRIMEBEX.Messaging.MQ
             message.BodyStream = bodyString;
             message.Label = label;
             message.Body = body;
+            message.Priority = priority;
             message.UseDeadLetterQueue = true;
             _messageQueue.Send(message, transactionType);
         }

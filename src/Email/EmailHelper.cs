@@ -425,8 +425,8 @@ namespace BRIMEBEX.Email
                 }
 
 
-                mailmessage.AlternateViews.Add(htmlView);
                 mailmessage.AlternateViews.Add(textView);
+                mailmessage.AlternateViews.Add(htmlView);
             }
             else
             {    

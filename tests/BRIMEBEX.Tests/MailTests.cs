@@ -163,8 +163,14 @@ namespace BRIMEBEX.Tests
                 Assert.Contains("Subject: [Development]Helper html", mail);
                 Assert.Contains("From: \"Web Site\" <web@localhost>", mail);
                 Assert.Contains("X-RcptTo: a@localhost, b@localhost, c@localhost, d@localhost", mail);
-                Assert.Contains("line one<br>line two", mail);
                 Assert.Contains("You need a email client that supports HTML Email Messages.", mail);
+                // a mail client shows the last alternative it can: the HTML view, with its resources
+                string boundary = System.Text.RegularExpressions.Regex.Match(mail, "multipart/alternative; boundary=\"?([^\";\\s]+)").Groups[1].Value;
+                string[] alternatives = mail.Split(new[] { "--" + boundary }, StringSplitOptions.None);
+                string last = alternatives[alternatives.Length - 2];
+                Assert.Contains("content-type: text/html", last, StringComparison.OrdinalIgnoreCase);
+                Assert.Contains("line one<br>line two", last);
+                Assert.DoesNotContain("text/plain", last);
                 Assert.Contains(ReceivedMail.Base64("image bytes"), mail);
                 Assert.Contains(ReceivedMail.Base64("report body"), mail);
                 Assert.Contains("report.txt", mail);
@@ -223,11 +229,13 @@ namespace BRIMEBEX.Tests
         public void FlatFileHelperWritesItsFile()
         {
             string folder = Path.Combine(Path.GetTempPath(), "brimebex-flatfile-" + Guid.NewGuid().ToString("N"));
-            FlatFileHelper flatFile = new FlatFileHelper { Destination = folder, FileName = "note.txt", FileContents = "written" };
+            FlatFileHelper flatFile = new FlatFileHelper { Destination = folder, FileName = "note.txt", FileContents = "03:10 pump 7 stopped\n" };
+            flatFile.Send();
+            flatFile.FileContents = "03:20 pump 7 ok\n";
             flatFile.Send();
             try
             {
-                Assert.Equal("written", File.ReadAllText(Path.Combine(folder, "note.txt")));
+                Assert.Equal("03:10 pump 7 stopped\n03:20 pump 7 ok\n", File.ReadAllText(Path.Combine(folder, "note.txt")));
             }
             finally
             {

@@ -45,8 +45,9 @@ namespace BRIMEBEX.Tests
         public void FlatFileHandlerWritesTheFormattedException()
         {
             string folder = Path.GetFullPath("exceptions");
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
+            foreach (string old in new[] { folder, Path.GetFullPath("exceptions-xml") })
+                if (Directory.Exists(old))
+                    Directory.Delete(old, true);
 
             Exception exception;
             try
@@ -67,6 +68,12 @@ namespace BRIMEBEX.Tests
             Assert.Contains("FlatFileHandlerWritesTheFormattedException", text);
             Assert.Contains("Inner Exception 1", text);
             Assert.Contains("Message: inner", text);
+
+            // the XML report is a file that an XML reader loads
+            ExceptionManager.HandleException(exception, "FlatFileXmlExceptionHandler");
+            System.Xml.XmlDocument report = new System.Xml.XmlDocument();
+            report.Load(System.Linq.Enumerable.Single(Directory.GetFiles(Path.GetFullPath("exceptions-xml"), "error*.xml")));
+            Assert.Equal("inner", report.SelectSingleNode("/Exception/InnerException/Message").InnerText);
         }
 
         [Fact]

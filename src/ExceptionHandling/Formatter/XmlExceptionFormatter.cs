@@ -23,6 +23,8 @@ namespace BRIMEBEX.ExceptionHandling.Formatter
         {
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
+            // the writer's encoding is not the file's: a declaration would misstate it
+            settings.OmitXmlDeclaration = true;
             using (XmlWriter xmlWriter = XmlWriter.Create(_writer, settings))
             {
                 WriteException(xmlWriter, "Exception", _exception);

@@ -30,7 +30,7 @@ namespace BRIMEBEX.Notifications.FlatFile
             if (!File.Exists(_location))
                 fs = File.Create(_location);
             else
-                fs = File.Open(_location, FileMode.Open, FileAccess.Write);
+                fs = File.Open(_location, FileMode.Append, FileAccess.Write);
 
             StreamWriter streamWriter = new StreamWriter(fs);
             streamWriter.Write(_fileContents);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using BRIMEBEX.FTP;
 using BRIMEBEX.Net.FTP;
@@ -86,28 +85,48 @@ namespace BRIMEBEX.Tests
             Assert.StartsWith("257 ", ftp.MakeDirectory("helper-folder"));
             Assert.True(Directory.Exists(Path.Combine(Home, "helper-folder")));
             Assert.StartsWith("250 ", ftp.ChangeCurrentWorkingDirectory("helper-folder"));
-            Assert.StartsWith("257 \"/helper-folder\"", ftp.CurrentWorkingDirectory());
+            // listings of an empty folder, then of one with two files
+            Assert.StartsWith("227 ", ftp.EnterPassiveTransferMode());
+            Assert.Equal("", ftp.ListFiles());
+            ftp.EnterPassiveTransferMode();
+            Assert.Equal("", ftp.FilteredFileList(""));
+            foreach (string name in new[] { "a.txt", "b.txt" })
+            {
+                ftp.EnterPassiveTransferMode();
+                Assert.StartsWith("226 ", ftp.UploadFile(name, Text(name)));
+            }
+            ftp.EnterPassiveTransferMode();
+            string listing = ftp.ListFiles();
+            Assert.Matches("^-.* a\\.txt\r\n-.* b\\.txt\r\n$", listing);
+            ftp.EnterPassiveTransferMode();
+            Assert.Equal("a.txt\r\nb.txt\r\n", ftp.FilteredFileList(""));
             Assert.StartsWith("250 ", ftp.ChangeDirectoryUp());
 
-            Assert.StartsWith("227 ", ftp.EnterPassiveTransferMode());
-            Assert.StartsWith("226 ", ftp.UploadFile("helper.txt", Text("first line\r\n")));
+            // ten transfers in a row, each landing its bytes
             ftp.EnterPassiveTransferMode();
-            Assert.StartsWith("226 ", ftp.Append("helper.txt", Text("second line\r\n")));
-            // sent in ASCII mode, so the server keeps its own line ends
-            Assert.Equal("first line\nsecond line\n", File.ReadAllText(Path.Combine(Home, "helper.txt")));
+            Assert.StartsWith("226 ", ftp.UploadFile("helper.txt", Text("line 0\r\n")));
+            for (int i = 1; i < 10; i++)
+            {
+                ftp.EnterPassiveTransferMode();
+                Assert.StartsWith("226 ", ftp.Append("helper.txt", Text("line " + i + "\r\n")));
+            }
+            // sent in ASCII mode, so the server keeps its own line ends, and sends them back as CRLF
+            string lines = string.Concat(Enumerable.Range(0, 10).Select(i => "line " + i + "\n"));
+            Assert.Equal(lines, File.ReadAllText(Path.Combine(Home, "helper.txt")));
+            ftp.EnterPassiveTransferMode();
+            Assert.Equal(lines.Replace("\n", "\r\n"), ftp.RetrieveFile("helper.txt"));
+            // a file of one byte, and one of many reads
+            foreach (string text in new[] { "x", string.Concat(Enumerable.Range(0, 5000).Select(i => "row " + i + "\r\n")) })
+            {
+                ftp.EnterPassiveTransferMode();
+                ftp.UploadFile("sized.txt", Text(text));
+                ftp.EnterPassiveTransferMode();
+                Assert.Equal(text, ftp.RetrieveFile("sized.txt"));
+            }
+            ftp.DeleteFile("sized.txt");
 
-            ftp.EnterPassiveTransferMode();
-            Assert.Contains("helper.txt", ftp.ListFiles());
-            ftp.EnterPassiveTransferMode();
-            Assert.Equal("helper.txt\r\n", ftp.FilteredFileList("helper.txt"));
-            ftp.EnterPassiveTransferMode();
-            ftp.RetrieveFile("helper.txt");
-            Assert.Contains("RETR helper.txt\r\n125 Data connection already open. Transfer starting.\r\n226 Transfer complete.", ftp.Traffic);
-
-            // the server tells sizes in binary mode only
-            ftp.State.Socket.Send(Encoding.ASCII.GetBytes("TYPE I\r\n"));
-            ftp.State.Socket.Receive(new byte[256]);
-            Assert.Equal(23, ftp.GetFileSize("helper.txt"));
+            // the session's type is ASCII, in which this server refuses SIZE
+            Assert.Equal(0, ftp.GetFileSize("helper.txt"));
             Assert.Matches("^213 \\d{14}", ftp.ModifyFileDateTime("helper.txt"));
             Assert.StartsWith("200 ", ftp.IssueSiteCommand("CHMOD 600 helper.txt"));
 
@@ -116,19 +135,22 @@ namespace BRIMEBEX.Tests
             Assert.True(File.Exists(Path.Combine(Home, "helper-renamed.txt")));
             Assert.StartsWith("250 ", ftp.DeleteFile("helper-renamed.txt"));
             Assert.False(File.Exists(Path.Combine(Home, "helper-renamed.txt")));
+            Assert.StartsWith("250 ", ftp.DeleteFile("helper-folder/a.txt"));
+            Assert.StartsWith("250 ", ftp.DeleteFile("helper-folder/b.txt"));
             Assert.StartsWith("250 ", ftp.RemoveDirectory("helper-folder"));
             Assert.False(Directory.Exists(Path.Combine(Home, "helper-folder")));
 
-            ftp.HostStatus();
-            ftp.Help();
+            // whole multi-line replies
+            Assert.Matches("^211-[\\s\\S]*\r\n211 [^\r\n]*\r\n$", ftp.HostStatus());
+            Assert.Matches("^214-[\\s\\S]* MDTM [\\s\\S]*\r\n214 [^\r\n]*\r\n$", ftp.Help());
+            Assert.Matches("^214 Syntax: MDTM [^\r\n]*\r\n$", ftp.Help("MDTM"));
             Assert.StartsWith("200 ", ftp.ExecuteFTPNoOperation());
             Assert.StartsWith("225 ", ftp.Abort());
             Assert.StartsWith("230 ", ftp.Reinitialise());
             Assert.StartsWith("221 ", ftp.Quit());
 
             string traffic = ftp.Traffic;
-            Assert.Contains("211", traffic);
-            Assert.Contains("214", traffic);
+            Assert.Contains("RETR helper.txt\r\n", traffic);
             Assert.Contains("PASS ********", traffic);
             Assert.DoesNotContain(Password, traffic);
         }

@@ -232,8 +232,9 @@ namespace BRIMEBEX.Net.FTP
 
 		/// <summary>
 		/// Reads one reply into state; the callback keeps reading until the data ends with the EOL
-		/// marker, then signals. When nothing comes within TIMEOUT the response stays empty. A
-		/// socket other than the control socket is closed after the wait.
+		/// marker, or on a data connection until the server closes it, then signals. When nothing
+		/// comes within TIMEOUT the response stays empty. A socket other than the control socket
+		/// is closed after the wait.
 		/// Exceptions are printed with their inner chain rather than thrown, so callers see only
 		/// what Response and ReturnCode hold.
 		/// </summary>
@@ -273,6 +274,21 @@ namespace BRIMEBEX.Net.FTP
 		}
         
 		/// <summary>
+		/// Reads until the reply is whole, one line "xyz text" or lines from "xyz-text" to
+		/// "xyz text", or a read brings nothing; returns the text of all the reads.
+		/// </summary>
+		private String ReceiveWholeReply()
+		{
+			StringBuilder _reply = new StringBuilder();
+			do
+			{
+				Receive(_state);
+				_reply.Append(_state.Response);
+			} while (_state.Response.Length > 0 && !Regex.IsMatch(_reply.ToString(), "^(\\d{3})( |-[\\s\\S]*\\r\\n\\1 )[^\\r\\n]*\\r\\n$"));
+			return _reply.ToString();
+		}
+
+		/// <summary>
 		/// This callback is used whenever a packet is received
 		/// </summary>
 		/// <param name="result"></param>
@@ -291,6 +307,12 @@ namespace BRIMEBEX.Net.FTP
 			_command = _rx.Replace(_state.Command, "  ");
 			
 			_bytesReceived = _state.Socket.EndReceive(result);
+			// the other side has closed: nothing more comes, as at the end of a data connection
+			if (_bytesReceived == 0)
+			{
+				_receiveEvent.Set();
+				return;
+			}
 			
 			_rx = new Regex("\\s{1,}");
 			_command = _rx.Replace(_command, "  ");
@@ -302,8 +324,11 @@ namespace BRIMEBEX.Net.FTP
 			
 			// Joins the decimal values of the last two bytes received, so CR then LF gives "1310",
 			// and compares that text with EOL to decide whether the reply is complete.
-			_sb.Append(_state.Buffer[_bytesReceived - 2].ToString());
-			_sb.Append(_state.Buffer[_bytesReceived - 1].ToString());
+			if (_bytesReceived >= 2)
+			{
+				_sb.Append(_state.Buffer[_bytesReceived - 2].ToString());
+				_sb.Append(_state.Buffer[_bytesReceived - 1].ToString());
+			}
 
 			// Branches differ only in that CONNE insists on code 220 and the listed commands log
 			// each chunk; NLST and the placeholder command used for data sockets fall to the
@@ -358,7 +383,8 @@ namespace BRIMEBEX.Net.FTP
 						_state.Socket.BeginReceive(_state.Buffer, 0, _state.Buffer.Length, SocketFlags.None, _state.Callback, _state);
 					break;
 				default:
-					if (_sb.ToString() == EOL)
+					// a data connection, unlike the control one, ends only when the server closes it
+					if (_sb.ToString() == EOL && _state.Socket == this._state.Socket)
 						_receiveEvent.Set();
 					else
 						_state.Socket.BeginReceive(_state.Buffer, 0, _state.Buffer.Length, SocketFlags.None, _state.Callback, _state);
@@ -423,10 +449,10 @@ namespace BRIMEBEX.Net.FTP
 		}
 
 		/// <summary>
-		/// Data goes out on the second socket only when the APPE reply is 125. The stream is
+		/// Data goes out on the second socket only when the APPE reply is 125 or 150. The stream is
 		/// rewound to 0, so it must be seekable, and is sent in BUFFER_SIZE chunks. Closing the
-		/// socket marks end of data before the final reply is read. Any other first reply, such as
-		/// 150, is returned as is.
+		/// socket marks end of data before the final reply is read. Any other first reply is
+		/// returned as is.
 		/// </summary>
 		public String Append(String remoteFile, Stream stream)
 		{
@@ -438,7 +464,7 @@ namespace BRIMEBEX.Net.FTP
 			_sb.Append(remoteFile);
 			SendCommand(_state, _sb);
 			Receive(_state);
-			if (_state.ReturnCode == 125)
+			if (_state.ReturnCode == 125 || _state.ReturnCode == 150)
 			{
 				stream.Position = 0;
 				while ((_read = stream.Read(_buffer, 0, _sState.BUFFER_SIZE)) > 0)
@@ -509,14 +535,8 @@ namespace BRIMEBEX.Net.FTP
 			// A null command appends nothing, leaving "HELP ".
 			_sb.Append(command);
 			SendCommand(_state, _sb);
-			// Help text may span several replies: reads repeat until one leaves the code at 0, and
-			// only the last read's text is returned.
-			do
-			{
-				_state.ReturnCode=0;
-				Receive(_state);
-			} while (_state.ReturnCode != 0);
-			return _state.Response;
+			// Help text may span several reads
+			return ReceiveWholeReply();
 		}
 
 		public String ListFiles()
@@ -685,21 +705,24 @@ namespace BRIMEBEX.Net.FTP
 		/// <returns></returns>
 		public String RetrieveFile(String file)
 		{
-			SocketConnect();
+			StateMaintenance _sState = SocketConnect();
 			StringBuilder _sb = new StringBuilder();
 			_sb.Append("RETR ");
 			_sb.Append(file);
 			
 			SendCommand(_state, _sb);
-			// Only control replies are read: codes 125 and 150 are skipped, and the following
-			// reply is returned, while the file contents are not read here.
+			// As in ListFiles: control replies coded 125 or 150 are consumed, then the file's
+			// contents are read from the second socket and returned.
 			do
 			{
 				_state.ReturnCode = 0;
 				Receive(_state);
 			} while ((_state.ReturnCode == 125) | (_state.ReturnCode == 150));
-
-			return _state.Response;
+			_sState.Command = "XYZZY";
+			Receive(_sState);
+			_sState.Socket.Close();
+			Record(_sState.Response);
+			return _sState.Response;
 		}
 
 		/// <summary>
@@ -804,13 +827,7 @@ namespace BRIMEBEX.Net.FTP
 		public String HostStatus ()
 		{				 
 			SendCommand(_state, "STAT ");
-			Receive(_state);
-			// A 211 reply is followed by a second read, and only that second text is returned.
-			if (_state.ReturnCode == 211)
-			{
-				Receive(_state);
-			}
-			return _state.Response;
+			return ReceiveWholeReply();
 		}
 
 		public String UploadFile(String file)
@@ -823,7 +840,7 @@ namespace BRIMEBEX.Net.FTP
 		}
 
 		/// <summary>
-		/// Follows the same steps as Append but with STOR: data goes out only after a 125 reply,
+		/// Follows the same steps as Append but with STOR: data goes out only after a 125 or 150 reply,
 		/// from stream position 0, and closing the second socket ends the file.
 		/// </summary>
 		public String UploadFile(String file, Stream stream)
@@ -836,7 +853,7 @@ namespace BRIMEBEX.Net.FTP
 			_sb.Append(file);
 			SendCommand(_state, _sb);
 			Receive(_state);
-			if (_state.ReturnCode == 125)
+			if (_state.ReturnCode == 125 || _state.ReturnCode == 150)
 			{
 				stream.Position = 0;
 				while ((_read = stream.Read(_buffer, 0, _sState.BUFFER_SIZE)) > 0)

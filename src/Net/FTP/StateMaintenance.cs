@@ -142,7 +142,9 @@ namespace BRIMEBEX.Net.FTP
 			}
 			set {
 				_response.Append(value);
-                _returncode = int.Parse(_response.ToString().Substring(0, 3));
+				// only a reply starts with a code; data, such as a listing, does not
+				if (Regex.IsMatch(_response.ToString(), "^\\d{3}"))
+					_returncode = int.Parse(_response.ToString().Substring(0, 3));
 			}
 		}
 

@@ -46,7 +46,7 @@ wait_for_port() {
     return 1
 }
 
-# PostgreSQL on 127.0.0.1:5433, a cluster of its own, for the SQL Server stand-in
+# PostgreSQL on 127.0.0.1:5433, a cluster of its own, for the SQL Server and Oracle stand-ins
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 pgdata=$(mktemp -d /tmp/brimebex-pg.XXXXXX)
 chown postgres "$pgdata"

@@ -148,12 +148,87 @@ namespace BRIMEBEX.Tests
         }
     }
 
-    /// <summary>The same over Oracle: its parameters are built here, its execution needs an Oracle server.</summary>
+    /// <summary>The same over Oracle, here the Oracle stand-in over the test PostgreSQL.</summary>
     public class OracleDAL : DataAccessLogicBase
     {
         public OracleDAL()
         {
             ProviderName = "System.Data.OracleClient";
+            ConnectionString = ConfigurationManager.ConnectionStrings["Oracle"].ConnectionString;
+        }
+
+        public int Run(string sql) { return ExecuteNonQuery(sql, CommandType.Text); }
+        public int Call(string procedure) { return ExecuteNonQuery(procedure, CommandType.StoredProcedure); }
+        public void AddItem(object[] item)
+        {
+            CommandText = "INSERT INTO item VALUES (:name, :count, :small, :ratio, :weight, :made, :data)";
+            CommandType = CommandType.Text;
+            ClearAllParameters();
+            AddInParameter("name", CustomDbType.String, item[0]);
+            AddInParameter("count", CustomDbType.Int32, item[1]);
+            AddInParameter("small", CustomDbType.Int16, item[2]);
+            AddInParameter("ratio", CustomDbType.Double, item[3]);
+            AddInParameter("weight", CustomDbType.Single, item[4]);
+            AddInParameter("made", CustomDbType.DateTime, item[5]);
+            AddInParameter("data", CustomDbType.Binary, item[6]);
+            ExecuteNonQuery();
+        }
+        public object[] ReadItem(string name)
+        {
+            CommandText = "SELECT * FROM item WHERE name = :name";
+            ClearAllParameters();
+            AddInParameter("name", CustomDbType.String, name);
+            using (IDataReader reader = ExecuteReader())
+            {
+                object[] item = new object[reader.FieldCount];
+                reader.Read();
+                reader.GetValues(item);
+                return item;
+            }
+        }
+        public DataSet Items() { return ExecuteDataSet("SELECT * FROM item ORDER BY name", CommandType.Text); }
+        public double Total(int minimum)
+        {
+            CommandText = "item_total";
+            CommandType = CommandType.StoredProcedure;
+            ClearAllParameters();
+            AddInParameter("minimum", CustomDbType.Int32, minimum);
+            AddOutParameter("total", CustomDbType.Double);
+            ExecuteNonQuery();
+            return GetOutputParamValue<double>("total");
+        }
+        public int Count(int minimum)
+        {
+            CommandText = "item_count";
+            CommandType = CommandType.StoredProcedure;
+            ClearAllParameters();
+            AddInParameter("minimum", CustomDbType.Int32, minimum);
+            AddReturnParameter();
+            ExecuteNonQuery();
+            return GetReturnValue();
+        }
+        public int CountByPosition(int minimum) { return ExecuteScalar<int>("item_count", minimum); }
+        public List<string> Names(int minimum)
+        {
+            CommandText = "item_names";
+            CommandType = CommandType.StoredProcedure;
+            ClearAllParameters();
+            AddInParameter("minimum", CustomDbType.Int32, minimum);
+            AddOutParameter("names", CustomDbType.Cursor);
+            List<string> names = new List<string>();
+            using (IDataReader reader = ExecuteReader())
+                while (reader.Read())
+                    names.Add(FieldToString(reader["name"]));
+            return names;
+        }
+        public string[] Discover(bool withReturnValue)
+        {
+            CommandText = "item_count";
+            DiscoverParameters(withReturnValue);
+            List<string> names = new List<string>();
+            foreach (IDataParameter parameter in Command.Parameters)
+                names.Add(parameter.ParameterName + ":" + parameter.Direction);
+            return names.ToArray();
         }
 
         public IDataParameterCollection Build()
@@ -322,6 +397,33 @@ namespace BRIMEBEX.Tests
                 Assert.Equal(8, built[3].Size);
                 Assert.Equal(System.Data.OracleClient.OracleType.Cursor, built[4].OracleType);
                 Assert.Equal(ParameterDirection.ReturnValue, built[5].Direction);
+            }
+        }
+
+        [Fact]
+        public void OracleCommandsRunOverTheStandIn()
+        {
+            using (OracleDAL dal = new OracleDAL())
+            {
+                dal.Run("DROP TABLE IF EXISTS item CASCADE");
+                dal.Run("CREATE TABLE item (name varchar(20) PRIMARY KEY, count integer, small smallint, ratio double precision, weight real, made timestamp, data bytea)");
+                dal.Run("CREATE FUNCTION item_total(minimum integer, OUT total double precision) LANGUAGE sql AS $$ SELECT sum(ratio) FROM item WHERE count >= minimum $$");
+                dal.Run("CREATE FUNCTION item_count(minimum integer) RETURNS integer LANGUAGE sql AS $$ SELECT count(*)::integer FROM item WHERE count >= minimum $$");
+                dal.Run("CREATE FUNCTION item_names(minimum integer) RETURNS TABLE (name varchar) LANGUAGE sql AS $$ SELECT i.name FROM item i WHERE i.count >= minimum ORDER BY i.name $$");
+                object[] bolt = { "Bolt", 3, (short)7, 1.5, 0.25f, new DateTime(2020, 1, 2, 3, 4, 5, 600), new byte[] { 1, 2, 0, 255 } };
+                dal.AddItem(bolt);
+                dal.AddItem(new object[] { "Nut", 1, (short)-2, 2.25, 1.5f, DateTime.Today, new byte[0] });
+
+                Assert.Equal(bolt, dal.ReadItem("Bolt"));
+                Assert.Equal(bolt, dal.Items().Tables[0].Rows[0].ItemArray);
+                Assert.Equal(3.75, dal.Total(1));
+                Assert.Equal(1, dal.Count(2));
+                Assert.Equal(2, dal.CountByPosition(1));
+                Assert.Equal(new[] { "Bolt", "Nut" }, dal.Names(0));
+                // the parameter cache drops the function's return value unless it is asked for
+                Assert.Equal(new[] { "minimum:Input" }, dal.Discover(false));
+                Assert.Equal(new[] { "RETURN_VALUE:ReturnValue", "minimum:Input" }, dal.Discover(true));
+                Assert.ThrowsAny<System.Data.Common.DbException>(() => dal.Call("no_such_procedure"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace BRIMEBEX.BusinessEntity
@@ -39,7 +40,7 @@ namespace BRIMEBEX.BusinessEntity
             // This is because ASP.NET application method will only has the HttpUnhandledException exception.  We want the Inner exception so use this method
             this.LastException = httpContext.Error is HttpUnhandledException ? httpContext.Error.InnerException : httpContext.Error;
 
-            this.HTTPHeaders = httpContext.Request.ServerVariables["ALL_HTTP"];
+            this.HTTPHeaders = Recorded("ALL_HTTP", httpContext.Request.ServerVariables["ALL_HTTP"]);
             this.RequestMethod = httpContext.Request.ServerVariables["REQUEST_METHOD"];
             this.ServerPort = httpContext.Request.ServerVariables["SERVER_PORT"];
             this.HTTPS = httpContext.Request.ServerVariables["HTTPS"];
@@ -57,7 +58,7 @@ namespace BRIMEBEX.BusinessEntity
 
                 if (KeyName != "")
                 {
-                    String KeyValue = httpContext.Request.Form[KeyName];
+                    String KeyValue = Recorded(KeyName, httpContext.Request.Form[KeyName]);
                     this.FormVariables += "Name:" + KeyName + ";Value:" + KeyValue + "\r";
                 }
             }
@@ -67,10 +68,10 @@ namespace BRIMEBEX.BusinessEntity
             {
                 HttpCookie Cookie = httpContext.Request.Cookies[I];
                 this.Cookies += "Name:" + Cookie.Name +
-                            ";Value:" + Cookie.Value +
+                            ";Value:" + Masked +
                             ";Domain:" + Cookie.Domain +
                             ";Expires:" + Cookie.Expires.ToString("dd MMM yyyy HH:mm:ss") +
-                            ";Secure:" + (Cookie.HttpOnly ? "yes" : "no") +
+                            ";Secure:" + (Cookie.Secure ? "yes" : "no") +
                             ";HttpOnly:" + (Cookie.HttpOnly ? "yes" : "no") +
                             ";secure:" + (Cookie.Secure ? "yes" : "no") + "\r";
             }
@@ -78,9 +79,23 @@ namespace BRIMEBEX.BusinessEntity
             //Server Variables
             for (int I = 0; I < httpContext.Request.ServerVariables.Count; I++)
             {
-                this.ServerVariables += httpContext.Request.ServerVariables.AllKeys[I] + ":" + httpContext.Request.ServerVariables[I] + "\r";
+                this.ServerVariables += httpContext.Request.ServerVariables.AllKeys[I] + ":" + Recorded(httpContext.Request.ServerVariables.AllKeys[I], httpContext.Request.ServerVariables[I]) + "\r";
             }
 
+        }
+
+        /// <summary>Stands in the record for a password or a cookie's value.</summary>
+        private const string Masked = "********";
+
+        /// <summary>
+        /// The value as the record keeps it: masked for a password, cookie or authorization field,
+        /// and for a block of headers with the values of those header lines masked.
+        /// </summary>
+        private static string Recorded(string name, string value)
+        {
+            if (name != null && Regex.IsMatch(name, "password|cookie|authorization", RegexOptions.IgnoreCase))
+                return Masked;
+            return value == null ? null : Regex.Replace(value, "^((HTTP_)?(COOKIE|AUTHORIZATION):)[^\r\n]*", "$1" + Masked, RegexOptions.IgnoreCase | RegexOptions.Multiline);
         }
 
 

@@ -9,6 +9,8 @@ namespace BRIMEBEX.Helpers
 		{
 			string sLetterBefore = "";
 			string sTemp = "";
+			if (pInput.Length == 0)
+				return pInput;
 			sTemp = pInput.Substring(0, 1).ToUpper(); //first letter is AlwaysToTitleCase
 			pInput = pInput.Substring(1).ToLower();
 			for (int i = 0; i < pInput.Length; i++)
@@ -30,10 +32,12 @@ namespace BRIMEBEX.Helpers
 
 		public static string Reverse(string pInput)
 		{
-			if (pInput.Length == 1)
+			if (pInput.Length <= 1)
 				return pInput;
 
-			return Reverse(pInput.Substring(1)) + pInput.Substring(0, 1);
+			char[] aChars = pInput.ToCharArray();
+			Array.Reverse(aChars);
+			return new string(aChars);
 		}
 
 		public static bool isPalindrome(string pInput)

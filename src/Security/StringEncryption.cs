@@ -67,7 +67,7 @@ namespace BRIMEBEX.Security
 
 		private string EncryptMain(string Key, string Source) 
 		{
-			byte[] bIn = ASCIIEncoding.ASCII.GetBytes(Source);
+			byte[] bIn = Encoding.UTF8.GetBytes(Source);
 			MemoryStream ms = new MemoryStream();
 			byte[] bKey = this.GetLegalKey(Key);
 

@@ -8,7 +8,7 @@ namespace BRIMEBEX.Text
         public static string Generate(int length, bool lowerCase)
         {
             StringBuilder builder = new StringBuilder();
-            Random random = new Random();
+            Random random = new Random(BRIMEBEX.Security.Cryptography.RNG.Next());
             for (int i = 0; i < length; i++)
             {
                 char character = Convert.ToChar(Convert.ToInt32(Math.Floor(26 * random.NextDouble() + 65)));

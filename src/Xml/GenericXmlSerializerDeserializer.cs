@@ -8,6 +8,7 @@
  * without the attribute falls back to this base class.
  */
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Xml.Serialization;
@@ -21,10 +22,22 @@ namespace BRIMEBEX.Xml
     public class GenericXmlSerializerDeserializer
     {
         /// <summary>
+        /// The serializers built below, one for each type: a serializer built with overrides is
+        /// not cached by the framework, and each one loads an assembly of its own.
+        /// </summary>
+        private static readonly Dictionary<Type, XmlSerializer> serializers = new Dictionary<Type, XmlSerializer>();
+
+        /// <summary>
         /// Initializes an instance of the XmlSerializer class.
         /// </summary>
         public virtual XmlSerializer GetSerializer(Type objectType)
         {
+            lock (serializers)
+            {
+                XmlSerializer cached;
+                if (serializers.TryGetValue(objectType, out cached))
+                    return cached;
+            }
             // Only attributes declared on the type itself are read (inherit false), so an XmlRoot
             // placed on a base class is ignored.
             object[] objectTypeCustomAttributes = objectType.GetCustomAttributes(typeof(XmlRootAttribute), false);
@@ -37,6 +50,10 @@ namespace BRIMEBEX.Xml
             objectTypeXmlAttributes.Xmlns = false;
             objectTypeXmlOverrides.Add(objectType, objectTypeXmlAttributes);
             XmlSerializer serializer = new XmlSerializer(objectType, objectTypeXmlOverrides);
+            lock (serializers)
+            {
+                serializers[objectType] = serializer;
+            }
             return serializer;
         }
 

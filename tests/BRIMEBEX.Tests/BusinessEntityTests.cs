@@ -148,7 +148,7 @@ namespace BRIMEBEX.Tests
 
         private class PostRequest : SimpleWorkerRequest
         {
-            private readonly byte[] _body = Encoding.ASCII.GetBytes("name=Ann&age=30");
+            private readonly byte[] _body = Encoding.ASCII.GetBytes("name=Ann&age=30&Password=pw1");
             public PostRequest() : base("/app", Path.GetTempPath(), "page.aspx", "", new StringWriter()) { }
             public override string GetHttpVerbName() { return "POST"; }
             public override byte[] GetPreloadedEntityBody() { return _body; }
@@ -193,9 +193,12 @@ namespace BRIMEBEX.Tests
             Assert.Equal("POST", be.RequestMethod);
             Assert.Equal("tester", be.HTTPUserAgent);
             Assert.Contains("/app/page.aspx", be.URL);
-            Assert.Equal("Name:name;Value:Ann\rName:age;Value:30\r", be.FormVariables);
-            Assert.StartsWith("Name:session;Value:abc;", be.Cookies);
+            // passwords and cookie values are not kept
+            Assert.Equal("Name:name;Value:Ann\rName:age;Value:30\rName:Password;Value:********\r", be.FormVariables);
+            Assert.StartsWith("Name:session;Value:********;", be.Cookies);
             Assert.Contains("REQUEST_METHOD:POST\r", be.ServerVariables);
+            Assert.Contains("HTTP_COOKIE:********\r", be.ServerVariables);
+            Assert.DoesNotContain("abc", be.ServerVariables + be.HTTPHeaders);
         }
     }
 }

@@ -18,6 +18,10 @@ namespace BRIMEBEX.Tests
         {
             Assert.Equal("Hello World.Again", StringHelper.ToTitleCase("hELLO wORLD.again"));
             Assert.Equal("cba", StringHelper.Reverse("abc"));
+            Assert.Equal("", StringHelper.Reverse(""));
+            Assert.Equal("", StringHelper.ToTitleCase(""));
+            // a long string is reversed without running out of stack
+            Assert.Equal("b" + new string('a', 100000), StringHelper.Reverse(new string('a', 100000) + "b"));
             Assert.True(StringHelper.isPalindrome("racecar"));
             Assert.False(StringHelper.isPalindrome("abca"));
             Assert.Equal("ab", StringHelper.Left("abc", 2));

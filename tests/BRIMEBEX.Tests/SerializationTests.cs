@@ -69,6 +69,8 @@ namespace BRIMEBEX.Tests
             Assert.Equal("Ann", serializer.DeserializeFromXml<PurchaseOrder>(xml).Buyer);
             Assert.Equal("Bob", serializer.DeserializeFromXml<PurchaseOrder>("<PO><Buyer>Bob</Buyer></PO>").Buyer);
             Assert.Throws<Exception>(() => serializer.DeserializeFromXml<PurchaseOrder>("<Order><Buyer>Bob</Buyer></Order>"));
+            // a type's serializer is built once, not on every call
+            Assert.Same(serializer.GetSerializer(typeof(PurchaseOrder)), new GenericXmlSerializerDeserializer().GetSerializer(typeof(PurchaseOrder)));
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Produces non-negative random integers from a cryptographic provider, refilling one shared
- * four-byte buffer on every call.
+ * Produces non-negative random integers from a cryptographic provider, filling a four-byte buffer
+ * of its own on every call.
  */
 using System;
 using System.Security.Cryptography;
@@ -13,18 +13,20 @@ namespace BRIMEBEX.Security.Cryptography
   /// </summary>
   public static class RNG
   {
-    private static byte[] randb = new byte[4];
     private static RNGCryptoServiceProvider rand = new RNGCryptoServiceProvider();
     public static int Next()
     {
+      byte[] randb = new byte[4];
       rand.GetBytes(randb);
       int value = BitConverter.ToInt32(randb, 0);
-      if (value < 0) value = -value;
+      // -(value + 1) takes -1 to 0 and int.MinValue to int.MaxValue, which -value cannot negate
+      if (value < 0) value = -(value + 1);
       return value;
     }
 
     public static int Next(int max)
     {
+      byte[] randb = new byte[4];
       rand.GetBytes(randb);
       int value = BitConverter.ToInt32(randb, 0);
       // Taking the value modulo max+1 gives a range of -max..max, and the sign flip folds it into

@@ -671,7 +671,9 @@ namespace BRIMEBEX.DataAccessLogic
             PrepareConnection();
             PrepareCommand();
 
-            T retVal = (T)Command.ExecuteScalar();
+            // no row, or a null value, gives the type's default
+            object value = Command.ExecuteScalar();
+            T retVal = (value == null || Convert.IsDBNull(value)) ? default(T) : (T)value;
             Command.Parameters.Clear();
             return retVal;
         }
@@ -955,13 +957,13 @@ namespace BRIMEBEX.DataAccessLogic
         {
             if (!string.IsNullOrEmpty(stringToFormat))
             {
-                string[] items = stringToFormat.Trim().Split(" ".ToCharArray());
+                string[] items = stringToFormat.Trim().Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 StringBuilder formattedItemString = new StringBuilder();
                 for (int i = 0; i < items.GetUpperBound(0) + 1; i++)
                 {
                     formattedItemString.Append(" " + items[i].Substring(0, 1).ToUpper() + items[i].Substring(1).ToLower());
                 }
-                return formattedItemString.ToString();
+                return formattedItemString.ToString().TrimStart();
             }
             else
             {

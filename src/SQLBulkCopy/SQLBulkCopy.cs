@@ -62,10 +62,11 @@ namespace BRIMEBEX.SQLBulkCopy
         public bool WriteToExcelServer(string excelFile, int workSheetNumber, string excelCommandText, string destinationTableName)
         { 
             bool writeSuccess = true;
+            OleDbConnection connection = null;
             try
             {
                 //Open a connection String for an Excel Sheet
-                OleDbConnection connection = new OleDbConnection(@"Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + excelFile + ";" + "Extended Properties=Excel 8.0;");
+                connection = new OleDbConnection(@"Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + excelFile + ";" + "Extended Properties=Excel 8.0;");
 
                 //Create an Excel Command object type
                 OleDbCommand command = new OleDbCommand();
@@ -123,6 +124,12 @@ namespace BRIMEBEX.SQLBulkCopy
             {
                 //Set the success boolean to fail
                 writeSuccess = false;
+            }
+            finally
+            {
+                // closes the workbook after a failure too
+                if (connection != null)
+                    connection.Dispose();
             }
             // Returns true only when every step finished; any exception gives false, and its
             // details are not kept.

@@ -134,6 +134,7 @@ namespace BRIMEBEX.Tests
             }
         }
         public string Pascal(string text) { return PascalFormat(text); }
+        public int NullScalar() { return ExecuteScalar<int>("SELECT NULL::integer", CommandType.Text); }
         public int Conversions()
         {
             Assert.Equal(DateTime.MinValue, FieldToDateTime(DBNull.Value));
@@ -433,7 +434,8 @@ namespace BRIMEBEX.Tests
             using (ProductDAL dal = new ProductDAL())
             {
                 Assert.Throws<SqlException>(() => dal.Run("SELECT * FROM no_such_table"));
-                Assert.Equal(" Hello World", dal.Pascal("hELLO wORLD"));
+                Assert.Equal("Hello World", dal.Pascal("hELLO  wORLD"));
+                Assert.Equal(0, dal.NullScalar());
                 Assert.Equal("", dal.Pascal(""));
                 Assert.Equal(7, dal.Conversions());
                 Assert.Equal("B 0 2.5", dal.CharAndFloat());

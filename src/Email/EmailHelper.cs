@@ -362,91 +362,94 @@ namespace BRIMEBEX.Email
                     return false;
             }
 
-            if (FromDisplayName != "")
-            {
-                mailFrom = new MailAddress(this.FromAddress, this.FromDisplayName);
-            }
-            else
-            {
-                mailFrom = new MailAddress(this.FromAddress);
-            }
-            mailmessage.Sender = mailFrom;
-            mailmessage.From = mailFrom;
-
-            foreach (string item in ToAddress.Split(','))
-            {
-                if (item.Trim() != "")
-                {
-                    MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
-                    if (!mailmessage.To.Contains(to))
-                        mailmessage.To.Add(to);
-                }
-            }
-            if (CCAddress.Length > 0)
-            {
-                foreach (string item in CCAddress.Split(','))
-                {
-                    if (item.Trim() != "")
-                    {
-                        MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
-                        if (!mailmessage.CC.Contains(to) && !mailmessage.To.Contains(to))
-                            mailmessage.CC.Add(to);
-                    }
-                }
-            }
-            if (BCCAddress.Length > 0)
-            {
-                foreach (string item in BCCAddress.Split(','))
-                {
-                    if (item.Trim() != "")
-                    {
-                        MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
-                        if (!mailmessage.Bcc.Contains(to) && !mailmessage.CC.Contains(to) && !mailmessage.To.Contains(to))
-                            mailmessage.Bcc.Add(to);
-                    }
-                }
-            }
-            if (this.SendAsHtml)
-            {
-                // added <font face='Arial'>Body</font> to ensure some standardness in email font rendering.
-                if (AddLineBreaks)
-                {
-                    this.Body = "<font face=Arial>" + this.Body + "</font>";
-                    this.Body = this.Body.Replace("\n", "<br>");
-                }
-                
-                AlternateView htmlView = AlternateView.CreateAlternateViewFromString(this.Body, null, "text/html");
-                AlternateView textView = AlternateView.CreateAlternateViewFromString("You need a email client that supports HTML Email Messages.", null, "text/plain");
-
-
-                foreach (LinkedResource resource in mResources)
-                {
-                    htmlView.LinkedResources.Add(resource); //embeded resource for body
-                }
-
-
-                mailmessage.AlternateViews.Add(textView);
-                mailmessage.AlternateViews.Add(htmlView);
-            }
-            else
-            {    
-                AlternateView textView = AlternateView.CreateAlternateViewFromString(this.Body, null, "text/plain");
-                mailmessage.AlternateViews.Add(textView);
-            }
-            mailmessage.Priority = MailPriority;
-            mailmessage.Subject = Subject;
-            mailmessage.Body = Body;
-            mailmessage.IsBodyHtml = this.SendAsHtml;
-            int intCount;
-            if (mAttachments != null)
-            {
-                for (intCount = 0; intCount < Attachments.Count; ++intCount)
-                {
-                    mailmessage.Attachments.Add((Attachment)Attachments[intCount]);
-                }
-            }
+            // a malformed address throws here: with ThrowExcpetions off, sendEmail returns false for it
             try
             {
+                if (FromDisplayName != "")
+                {
+                    mailFrom = new MailAddress(this.FromAddress, this.FromDisplayName);
+                }
+                else
+                {
+                    mailFrom = new MailAddress(this.FromAddress);
+                }
+                mailmessage.Sender = mailFrom;
+                mailmessage.From = mailFrom;
+
+                foreach (string item in ToAddress.Split(','))
+                {
+                    if (item.Trim() != "")
+                    {
+                        MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
+                        if (!mailmessage.To.Contains(to))
+                            mailmessage.To.Add(to);
+                    }
+                }
+                if (CCAddress.Length > 0)
+                {
+                    foreach (string item in CCAddress.Split(','))
+                    {
+                        if (item.Trim() != "")
+                        {
+                            MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
+                            if (!mailmessage.CC.Contains(to) && !mailmessage.To.Contains(to))
+                                mailmessage.CC.Add(to);
+                        }
+                    }
+                }
+                if (BCCAddress.Length > 0)
+                {
+                    foreach (string item in BCCAddress.Split(','))
+                    {
+                        if (item.Trim() != "")
+                        {
+                            MailAddress to = new MailAddress(item); //could have used New MailAddress with Name parameters for bdetter output
+                            if (!mailmessage.Bcc.Contains(to) && !mailmessage.CC.Contains(to) && !mailmessage.To.Contains(to))
+                                mailmessage.Bcc.Add(to);
+                        }
+                    }
+                }
+                // the body as sent; Body itself stays as it was set, for a helper that sends again
+                string body = this.Body;
+                if (this.SendAsHtml)
+                {
+                    // added <font face='Arial'>Body</font> to ensure some standardness in email font rendering.
+                    if (AddLineBreaks)
+                    {
+                        body = "<font face=Arial>" + body + "</font>";
+                        body = body.Replace("\n", "<br>");
+                    }
+                
+                    AlternateView htmlView = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
+                    AlternateView textView = AlternateView.CreateAlternateViewFromString("You need a email client that supports HTML Email Messages.", null, "text/plain");
+
+
+                    foreach (LinkedResource resource in mResources)
+                    {
+                        htmlView.LinkedResources.Add(resource); //embeded resource for body
+                    }
+
+
+                    mailmessage.AlternateViews.Add(textView);
+                    mailmessage.AlternateViews.Add(htmlView);
+                }
+                else
+                {    
+                    AlternateView textView = AlternateView.CreateAlternateViewFromString(this.Body, null, "text/plain");
+                    mailmessage.AlternateViews.Add(textView);
+                }
+                mailmessage.Priority = MailPriority;
+                mailmessage.Subject = Subject;
+                mailmessage.Body = body;
+                mailmessage.IsBodyHtml = this.SendAsHtml;
+                int intCount;
+                if (mAttachments != null)
+                {
+                    for (intCount = 0; intCount < Attachments.Count; ++intCount)
+                    {
+                        mailmessage.Attachments.Add((Attachment)Attachments[intCount]);
+                    }
+                }
                 SmtpClient smtpClient = new SmtpClient(this.SMTPServer);
                 smtpClient.Send(mailmessage);
                 return true;

@@ -28,6 +28,9 @@ namespace BRIMEBEX.ExceptionHandling
         public virtual void HandleException(Exception exceptionToHandle) 
         {
             _exceptionToHandle = exceptionToHandle;
+            // each exception is formatted anew, not from the writers of the one before
+            _textWriter = null;
+            _xmlWriter = null;
         }
 
         protected string FormatForText()

@@ -207,6 +207,9 @@ namespace BRIMEBEX.Tests
             Assert.Equal("EmailHelper.sendEmail() - Email can not be sent. Missing From Address. Missing To Address. SMTP Server Not specified.", e.Message);
             email.ThrowExcpetions = false;
             Assert.False(email.sendEmail());
+            // a malformed recipient fails the send as quietly
+            EmailHelper malformed = new EmailHelper("localhost") { FromAddress = "web@localhost", ToAddress = "not an address", ThrowExcpetions = false };
+            Assert.False(malformed.sendEmail());
             Assert.Throws<Exception>(() => email.FromAddress = "a@localhost,b,c");
         }
 

@@ -45,7 +45,7 @@ namespace BRIMEBEX.Tests
         public void FlatFileHandlerWritesTheFormattedException()
         {
             string folder = Path.GetFullPath("exceptions");
-            foreach (string old in new[] { folder, Path.GetFullPath("exceptions-xml") })
+            foreach (string old in new[] { folder, Path.GetFullPath("exceptions-xml"), Path.GetFullPath("exceptions-kept") })
                 if (Directory.Exists(old))
                     Directory.Delete(old, true);
 
@@ -74,6 +74,15 @@ namespace BRIMEBEX.Tests
             System.Xml.XmlDocument report = new System.Xml.XmlDocument();
             report.Load(System.Linq.Enumerable.Single(Directory.GetFiles(Path.GetFullPath("exceptions-xml"), "error*.xml")));
             Assert.Equal("inner", report.SelectSingleNode("/Exception/InnerException/Message").InnerText);
+
+            // a handler that a caller keeps reports each exception that it is handed
+            IExceptionHandler handler = (IExceptionHandler)GenericFactory.Create("BRIMEBEX.ExceptionHandling.FlatFile.FlatFileHandler, BRIMEBEX");
+            System.Xml.XmlDocument section = new System.Xml.XmlDocument();
+            section.LoadXml("<Handler><Destination>" + Path.GetFullPath("exceptions-kept") + "</Destination><FileName>error.txt</FileName><FormatType>Text</FormatType></Handler>");
+            ((System.Configuration.IConfigurationSectionHandler)handler).Create(null, null, section.DocumentElement);
+            handler.HandleException(new Exception("first failure"));
+            handler.HandleException(new Exception("second failure"));
+            Assert.Contains("Message: second failure", File.ReadAllText(System.Linq.Enumerable.Single(Directory.GetFiles(Path.GetFullPath("exceptions-kept")))));
         }
 
         [Fact]

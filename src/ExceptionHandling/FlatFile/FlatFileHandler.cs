@@ -36,7 +36,7 @@ namespace BRIMEBEX.ExceptionHandling.FlatFile
 
 
                 _flatFile.Destination = section["Destination"].InnerText;
-                _flatFile.FileName = section["FileName"].InnerText.Insert(section["FileName"].InnerText.LastIndexOf("."), DateTime.Now.ToString("yyyy-MM-dd hh.mm.ss"));
+                _flatFile.FileName = section["FileName"].InnerText.Insert(section["FileName"].InnerText.LastIndexOf("."), DateTime.Now.ToString("yyyy-MM-dd HH.mm.ss"));
 
                 string formatType = section["FormatType"].InnerText;
 

@@ -14,6 +14,7 @@ namespace BRIMEBEX.Messaging.Socket.UDP
         /// </summary>
         public UDPBroadcaster()
         {
+            this._characterEncoding = Encoding.ASCII;
         }
 
         /// <summary>

@@ -70,6 +70,11 @@ namespace BRIMEBEX.FTP
             {
                 throw new Exception("Upload Error: " + ex.Message, ex);
             }
+            finally
+            {
+                // releases the local file after a failure too
+                fs.Close();
+            }
             return true;
         }
 
@@ -81,10 +86,11 @@ namespace BRIMEBEX.FTP
         /// <returns></returns>
         public bool Download(string destinationFilePath, string remoteFileName)
         {
+            FileStream outputFile = null;
             try
             {
                 //Create file to save downloaded file
-                FileStream outputFile = new FileStream(destinationFilePath + "\\" + remoteFileName, FileMode.Create);
+                outputFile = new FileStream(destinationFilePath + "\\" + remoteFileName, FileMode.Create);
 
                 /* Create an FTP Request */
                 FtpWebRequest ftpRequest;
@@ -121,6 +127,12 @@ namespace BRIMEBEX.FTP
             catch (Exception ex)
             {
                 throw new Exception("Download Error: " + ex.Message, ex);
+            }
+            finally
+            {
+                // releases the local file after a failure too
+                if (outputFile != null)
+                    outputFile.Close();
             }
             return true;
         }
@@ -194,11 +206,13 @@ namespace BRIMEBEX.FTP
                 }
 
                 /* Resource Cleanup */
-                result.Remove(result.ToString().LastIndexOf("\n"), 1);
+                if (result.Length > 0)
+                    result.Remove(result.ToString().LastIndexOf("\n"), 1);
                 ftpReader.Close();
                 response.Close();
 
-                return result.ToString().Split('\n');
+                // an empty folder gives an empty list
+                return result.Length > 0 ? result.ToString().Split('\n') : new string[0];
             }
             catch (Exception)
             {
@@ -242,11 +256,13 @@ namespace BRIMEBEX.FTP
                 }
 
                 /* Resource Cleanup */
-                result.Remove(result.ToString().LastIndexOf('\n'), 1);
+                if (result.Length > 0)
+                    result.Remove(result.ToString().LastIndexOf('\n'), 1);
                 ftpReader.Close();
                 response.Close();
 
-                return result.ToString().Split('\n');
+                // an empty folder gives an empty list
+                return result.Length > 0 ? result.ToString().Split('\n') : new string[0];
             }
             catch (Exception)
             {

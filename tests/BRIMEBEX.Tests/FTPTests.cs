@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using BRIMEBEX.FTP;
 using BRIMEBEX.Net.FTP;
 using Xunit;
@@ -19,6 +22,37 @@ namespace BRIMEBEX.Tests
         private static MemoryStream Text(string text)
         {
             return new MemoryStream(Encoding.ASCII.GetBytes(text));
+        }
+
+        /// <summary>A peer on port 21 of the given address that sends its replies in turn, the first as the greeting and each next one after a command line.</summary>
+        private sealed class Peer : IDisposable
+        {
+            private readonly TcpListener _listener;
+
+            public Peer(IPAddress address, params string[] replies)
+            {
+                _listener = new TcpListener(address, 21);
+                _listener.Start();
+                Task.Run(() =>
+                {
+                    using (TcpClient client = _listener.AcceptTcpClient())
+                    using (StreamReader reader = new StreamReader(client.GetStream()))
+                    {
+                        foreach (string reply in replies)
+                        {
+                            byte[] bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
+                            client.GetStream().Write(bytes, 0, bytes.Length);
+                            if (reader.ReadLine() == null)
+                                break;
+                        }
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                _listener.Stop();
+            }
         }
 
         [Fact]
@@ -45,6 +79,8 @@ namespace BRIMEBEX.Tests
 
                 Assert.True(ftp.MakeDir("library-folder"));
                 Assert.True(Directory.Exists(Path.Combine(Home, "library-folder")));
+                Assert.Empty(new FTPLibrary(Host + "/library-folder", User, Password).GetFileList());
+                Assert.Empty(new FTPLibrary(Host + "/library-folder", User, Password).GetFilesDetailList());
 
                 Assert.True(ftp.DeleteFTPFile("library-renamed.txt"));
                 Assert.False(File.Exists(Path.Combine(Home, "library-renamed.txt")));
@@ -72,6 +108,17 @@ namespace BRIMEBEX.Tests
         {
             Exception e = Assert.Throws<Exception>(() => new FTPHelper(Host, User, "wrong"));
             Assert.Equal("Unable to logon to remote host", e.Message);
+        }
+
+        [Fact]
+        public void FTPHelperConnectsOverIPv6AndRefusesAServerThatIsNotThere()
+        {
+            // nothing listens on 127.0.0.2:21
+            Assert.Equal("Connection to remote server failed", Assert.Throws<Exception>(() => new FTPHelper("127.0.0.2", User, Password)).Message);
+            using (new Peer(IPAddress.Parse("127.0.0.3"), "421 Service not available", "421 Service not available"))
+                Assert.Equal("Connection to remote server failed", Assert.Throws<Exception>(() => new FTPHelper("127.0.0.3", User, Password)).Message);
+            using (new Peer(IPAddress.IPv6Loopback, "220 Ready", "331 Password required", "230 Logged in", "257 \"/\" is the current directory"))
+                Assert.StartsWith("257 ", new FTPHelper("::1", User, Password).CurrentWorkingDirectory());
         }
 
         [Fact]
@@ -115,6 +162,10 @@ namespace BRIMEBEX.Tests
             Assert.Equal(lines, File.ReadAllText(Path.Combine(Home, "helper.txt")));
             ftp.EnterPassiveTransferMode();
             Assert.Equal(lines.Replace("\n", "\r\n"), ftp.RetrieveFile("helper.txt"));
+            ftp.EnterPassiveTransferMode();
+            Assert.Equal(lines.Replace("\n", "\r\n"), ftp.RetrieveMainframeFile("helper.txt"));
+            // the next command reads its own reply
+            Assert.StartsWith("257 \"/\"", ftp.CurrentWorkingDirectory());
             // a file of one byte, and one of many reads
             foreach (string text in new[] { "x", string.Concat(Enumerable.Range(0, 5000).Select(i => "row " + i + "\r\n")) })
             {

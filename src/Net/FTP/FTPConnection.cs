@@ -9,10 +9,11 @@ namespace BRIMEBEX.Net.FTP
 {
 	public class FTPConnection 
 	{
-		#region Static Declarations
-        private static MemoryStream _trafficStream = new MemoryStream();
+		#region Traffic Declarations
+        // each connection keeps its own traffic
+        private MemoryStream _trafficStream = new MemoryStream();
         
-        private StreamWriter _traffic = new StreamWriter(_trafficStream);
+        private StreamWriter _traffic;
 		#endregion 
 	
 		#region Protected Declarations & Constants
@@ -166,7 +167,7 @@ namespace BRIMEBEX.Net.FTP
 		#endregion 
 		public FTPConnection()
 		{
-
+			_traffic = new StreamWriter(_trafficStream);
 		}
 	}
 }

@@ -97,11 +97,11 @@ namespace BRIMEBEX.Net.FTP
 		private void Initialize()
 		{
 			// Takes the first resolved address and the FTP control port 21; the socket below is
-			// created for IPv4 addresses.
+			// created for that address's family, IPv4 or IPv6.
 			IPAddress _IP = Dns.GetHostEntry(_uri).AddressList[0];
             IPEndPoint _port = new IPEndPoint(_IP, 21);
 
-			_state.Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			_state.Socket = new Socket(_IP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			_connectCB	= new AsyncCallback(ConnectCallBack);
 			_sendCB 	= new AsyncCallback(SendCallBack);
 			_receiveCB	= new AsyncCallback(ReceiveCallBack); 
@@ -146,8 +146,8 @@ namespace BRIMEBEX.Net.FTP
 
 		/// <summary>
 		/// Starts the TCP connect and waits for ConnectCallBack to signal _sendEvent. It then reads
-		/// the greeting into _state, logs it and returns its code; any exception is rethrown as
-		/// CONNECTION_ERROR.
+		/// the greeting into _state, logs it and returns its code; a connect that fails, a greeting
+		/// other than 220 and any exception are rethrown as CONNECTION_ERROR.
 		/// </summary>
 		private Int32 Connect(IPEndPoint endPoint, StateMaintenance state)
 		{
@@ -163,8 +163,12 @@ namespace BRIMEBEX.Net.FTP
 				// block waiting for connect
 				_sendEvent.WaitOne(TIMEOUT, true);
 				// check to make sure that we connected
+				if (!state.Socket.Connected)
+					throw new Exception(CONNECTION_ERROR);
 				Receive(_state);
 				Record(_state.Response);
+				if (_state.ReturnCode != 220)
+					throw new Exception(CONNECTION_ERROR);
 			} 
 			catch (Exception)
 			{
@@ -175,7 +179,8 @@ namespace BRIMEBEX.Net.FTP
 
 		/// <summary>
 		/// Runs on a thread-pool thread, completes the connect and releases the waiting Connect
-		/// call.
+		/// call, which finds the socket unconnected when the connect failed: an exception thrown
+		/// here would end the process.
 		/// </summary>
 		private void ConnectCallBack(IAsyncResult result)
 		{
@@ -186,9 +191,9 @@ namespace BRIMEBEX.Net.FTP
 				_state.Socket.EndConnect(result);
 				_sendEvent.Set();
 			} 
-			catch (Exception e) 
+			catch (Exception) 
 			{
-				throw new Exception(CONNECTION_ERROR, e);
+				_sendEvent.Set();
 			}
 		}
 
@@ -306,7 +311,16 @@ namespace BRIMEBEX.Net.FTP
 			// ", and "CDUP " becomes "CDUP  ", giving "CDUP ".
 			_command = _rx.Replace(_state.Command, "  ");
 			
-			_bytesReceived = _state.Socket.EndReceive(result);
+			try
+			{
+				_bytesReceived = _state.Socket.EndReceive(result);
+			}
+			catch (Exception)
+			{
+				// the socket was closed or reset: the waiting Receive times out, as an exception
+				// thrown here would end the process
+				return;
+			}
 			// the other side has closed: nothing more comes, as at the end of a data connection
 			if (_bytesReceived == 0)
 			{
@@ -336,8 +350,12 @@ namespace BRIMEBEX.Net.FTP
 			switch(_command.Substring(0,5))
 			{
 				case "CONNE":
+					// Connect refuses a greeting other than 220 once the read ends
 					if (_state.ReturnCode != 220) 
-						throw new Exception(CONNECTION_ERROR);
+					{
+						_receiveEvent.Set();
+						break;
+					}
 					// An incomplete reply starts another read into the same buffer from offset 0,
 					// handled again by this callback with the same state.
 					if (_sb.ToString() == EOL)
@@ -433,18 +451,16 @@ namespace BRIMEBEX.Net.FTP
 		public String Append(String file)
 		{
 			// Uses the local path as the remote name too, and closes the file stream after the
-			// transfer.
-			Stream _fStream = File.OpenRead(file);
-			Append (file, _fStream);
-			_fStream.Close();
+			// transfer, or when it fails.
+			using (Stream _fStream = File.OpenRead(file))
+				Append (file, _fStream);
 			return _state.Response;
 		}
 
 		public String Append(String localFile, String remoteFile)
 		{
-			Stream _fStream = File.OpenRead(localFile);
-			Append(remoteFile, _fStream);
-			_fStream.Close();
+			using (Stream _fStream = File.OpenRead(localFile))
+				Append(remoteFile, _fStream);
 			return _state.Response;
 		}
 
@@ -452,7 +468,7 @@ namespace BRIMEBEX.Net.FTP
 		/// Data goes out on the second socket only when the APPE reply is 125 or 150. The stream is
 		/// rewound to 0, so it must be seekable, and is sent in BUFFER_SIZE chunks. Closing the
 		/// socket marks end of data before the final reply is read. Any other first reply is
-		/// returned as is.
+		/// returned as is, and the second socket closed.
 		/// </summary>
 		public String Append(String remoteFile, Stream stream)
 		{
@@ -475,6 +491,8 @@ namespace BRIMEBEX.Net.FTP
 				_sState.Socket.Close();
 				Receive(_state);
 			}
+			else
+				_sState.Socket.Close();
 			return _state.Response;
 		}
 
@@ -730,25 +748,18 @@ namespace BRIMEBEX.Net.FTP
 		/// connecting and loggin in.
 		/// </summary>
 		/// <param name="remFileName"></param> The file to retrieve
-		public void RetrieveMainframeFile(string remFileName)
+		/// <returns>The file's text, which comes over the data connection of the last
+		/// EnterPassiveTransferMode, as in RetrieveFile.</returns>
+		public String RetrieveMainframeFile(string remFileName)
 		{
 			StringBuilder _sb = new StringBuilder();
 
-			// Writes straight to the control socket with synchronous sends, bypassing SendCommand,
-			// so nothing is logged, no callback runs and no reply is read between TYPE A and RETR.
+			// TYPE A goes through SendCommand and its reply is read, so RETR reads its own replies.
 			_sb = new StringBuilder("TYPE A");
-			byte[] str = Encoding.ASCII.GetBytes((_sb + CRLF).ToCharArray()) ;
-			_state.Socket.Send(str, str.Length, System.Net.Sockets.SocketFlags.None) ;
+			SendCommand(_state, _sb);
+			Receive(_state);
 
-			_sb = new StringBuilder();
-			_sb.Append("RETR ");
-			_sb.Append(remFileName);
-			str = Encoding.ASCII.GetBytes((_sb + CRLF).ToCharArray()) ;
-
-			_state.Socket.Send(str, str.Length, System.Net.Sockets.SocketFlags.None) ;
-			// Receives at most as many bytes as the RETR line occupied, into the control buffer;
-			// nothing further is read or returned.
-			_state.Socket.Receive(_state.Buffer, str.Length, System.Net.Sockets.SocketFlags.None) ;
+			return RetrieveFile(remFileName);
 		}
 
 		public String RemoveDirectory(String directory)
@@ -833,15 +844,15 @@ namespace BRIMEBEX.Net.FTP
 		public String UploadFile(String file)
 		{
 			// Stores the file under the same path name as the local file.
-			Stream _fStream = File.OpenRead(file);
-			UploadFile(file, _fStream);
-			_fStream.Close();
+			using (Stream _fStream = File.OpenRead(file))
+				UploadFile(file, _fStream);
 			return _state.Response;
 		}
 
 		/// <summary>
 		/// Follows the same steps as Append but with STOR: data goes out only after a 125 or 150 reply,
-		/// from stream position 0, and closing the second socket ends the file.
+		/// from stream position 0, and closing the second socket ends the file; after any other
+		/// reply the second socket is closed unused.
 		/// </summary>
 		public String UploadFile(String file, Stream stream)
 		{
@@ -864,6 +875,8 @@ namespace BRIMEBEX.Net.FTP
 				_sState.Socket.Close();
 				Receive(_state);
 			}
+			else
+				_sState.Socket.Close();
 			return _state.Response;
 		}
 

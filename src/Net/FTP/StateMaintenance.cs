@@ -165,6 +165,8 @@ namespace BRIMEBEX.Net.FTP
 		//
 		public void Reset() {
 			_response = new StringBuilder();
+			// a read that brings no reply leaves no code of an earlier one
+			_returncode = 0;
 		}
 
 		//

@@ -124,8 +124,6 @@ namespace System.DirectoryServices
                 : new List<object> { "top", schemaClass };
             child.Attributes["objectCategory"] = new List<object> { "CN=" + (schemaClass == "user" ? "Person" : schemaClassName) + ",CN=Schema,CN=Configuration," + domain.Dn };
             child.Attributes["objectSid"] = new List<object> { DirectoryStore.NewSid(entries) };
-            if (schemaClass == "user")
-                child.Attributes["userAccountControl"] = new List<object> { 546 };
             return new DirectoryEntry(this, child);
         }
 
@@ -134,6 +132,9 @@ namespace System.DirectoryServices
             Dictionary<string, StoredEntry> entries = DirectoryStore.Load();
             if (!_isNew && !entries.ContainsKey(Entry.Dn))
                 return;
+            // a user created without flags is stored disabled, as a directory stores it
+            if (_isNew && SchemaClassName == "user" && Entry.Values("userAccountControl").Count == 0)
+                Entry.Attributes["userAccountControl"] = new List<object> { 546 };
             entries[Entry.Dn] = Entry;
             DirectoryStore.Save(entries);
             _isNew = false;
@@ -192,11 +193,10 @@ namespace System.DirectoryServices
         {
         }
 
-        private class MemberList : List<DirectoryEntry>, IDisposable
+        /// <summary>The members object, which is not disposable, as a directory's is not.</summary>
+        private class MemberList : List<DirectoryEntry>
         {
             public MemberList(IEnumerable<DirectoryEntry> members) : base(members) { }
-
-            public void Dispose() { }
         }
     }
 

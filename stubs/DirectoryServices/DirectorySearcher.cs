@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 
 namespace System.DirectoryServices
 {
-    public class DirectorySearcher
+    public class DirectorySearcher : IDisposable
     {
         private readonly DirectoryEntry _searchRoot;
         private readonly string _filter;
@@ -41,6 +41,10 @@ namespace System.DirectoryServices
         public SearchResultCollection FindAll()
         {
             return new SearchResultCollection(Search().ToList());
+        }
+
+        public void Dispose()
+        {
         }
 
         private IEnumerable<SearchResult> Search()

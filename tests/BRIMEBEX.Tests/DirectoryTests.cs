@@ -67,6 +67,12 @@ namespace BRIMEBEX.Tests
             Assert.Equal(all.Count, ActiveDirectoryManager.GetUsers(true, "", Domain).Count);
             Assert.Equal(new[] { "jsmith" }, Names(ActiveDirectoryManager.GetUsersByLastName(true, "smi", Domain)));
             Assert.Equal(new[] { "jsmith" }, Names(ActiveDirectoryManager.GetUserBySID(true, JohnSid, Domain)));
+
+            // a user with no names or domain is passed over
+            all.Add(ActiveDirectoryManager.CreateUser("unnamed"));
+            Assert.Equal("bjones", all.FindByFirstName("bo").Single().UserName);
+            Assert.Single(all.FindByLastName("smi"));
+            Assert.Equal(all.Count - 1, all.FindByDomain("securities").Count);
         }
 
         [Fact]
@@ -80,6 +86,7 @@ namespace BRIMEBEX.Tests
             Assert.True(ActiveDirectoryManager.Persist(user, Domain));
 
             ADUser stored = ActiveDirectoryManager.GetUser(UserLookupFilterType.UserName, "newbie", Domain);
+            Assert.Equal(stored.SID, user.SID);
             Assert.Equal("CN=newbie," + Users, stored.DistinguishedName, StringComparer.OrdinalIgnoreCase);
             Assert.Equal("newbie@test.local", stored.Email);
             Assert.True(stored.IsAccountActive);
@@ -111,10 +118,18 @@ namespace BRIMEBEX.Tests
             Assert.True(ActiveDirectoryManager.IsValidCredentials("LDAP://127.0.0.1", "jsmith", "secret-1"));
             Assert.False(ActiveDirectoryManager.IsValidCredentials("LDAP://127.0.0.1", "jsmith", "wrong"));
 
+            // the account's other flags, here a password that never expires, stay as they are
+            Func<System.DirectoryServices.DirectoryEntry> bob = () => new System.DirectoryServices.DirectoryEntry(
+                "LDAP://127.0.0.1/CN=Bob Jones," + Users, "admin", "admin-password", System.DirectoryServices.AuthenticationTypes.Secure);
+            System.DirectoryServices.DirectoryEntry flagged = bob();
+            flagged.Properties["userAccountControl"].Value = 66050;
+            flagged.CommitChanges();
             ActiveDirectoryManager.EnableUserAccount(UserLookupFilterType.UserName, "bjones", Domain);
             Assert.Equal(LoginResult.LOGIN_OK, ActiveDirectoryManager.Login("bjones", "secret-2", Domain));
+            Assert.Equal(66048, bob().Properties["userAccountControl"].Value);
             ActiveDirectoryManager.DisableUserAccount(UserLookupFilterType.UserName, "bjones", Domain);
             Assert.False(ActiveDirectoryManager.GetUser(UserLookupFilterType.UserName, "bjones", Domain).IsAccountActive);
+            Assert.Equal(66050, bob().Properties["userAccountControl"].Value);
 
             Assert.True(ActiveDirectoryManager.SetPassword(UserLookupFilterType.UserName, "jsmith", "secret-9", Domain));
             Assert.Equal(LoginResult.LOGIN_OK, ActiveDirectoryManager.Login("jsmith", "secret-9", Domain));
@@ -130,6 +145,7 @@ namespace BRIMEBEX.Tests
             group.Description = "Audit";
             Assert.True(ActiveDirectoryManager.Persist(group, Domain));
             Group stored = ActiveDirectoryManager.GetGroup("Auditors", Domain);
+            Assert.Equal(stored.SID, group.SID);
             Assert.Equal("Audit", stored.Description);
             System.DirectoryServices.DirectoryEntry entry = new System.DirectoryServices.DirectoryEntry(
                 "LDAP://127.0.0.1/CN=Auditors,DC=test,DC=local", "admin", "admin-password", System.DirectoryServices.AuthenticationTypes.Secure);

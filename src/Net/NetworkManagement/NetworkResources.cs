@@ -68,7 +68,7 @@ namespace BRIMEBEX.Net.NetworkManagement
         RESOURCETYPE_ANY = 0x0000,
         RESOURCETYPE_DISK = 0x0001,
         RESOURCETYPE_PRINT = 0x0002,
-        RESOURCETYPE_RESERVED = 0x0003,
+        RESOURCETYPE_RESERVED = 0x0008,
     }
     #endregion
 

@@ -56,6 +56,10 @@ namespace BRIMEBEX.Security.ActiveDirectory
             {
                 return _sid;
             }
+            internal set
+            {
+                _sid = value;
+            }
         }
 
         public string FirstName
@@ -261,17 +265,17 @@ namespace BRIMEBEX.Security.ActiveDirectory
 
         public List<ADUser> FindByFirstName(string firstName)
         {
-            return FindAll(delegate(ADUser user) { return user.FirstName.ToLower().IndexOf(firstName.ToLower()) != -1; });
+            return FindAll(delegate(ADUser user) { return user.FirstName != null && user.FirstName.ToLower().IndexOf(firstName.ToLower()) != -1; });
         }
 
         public List<ADUser> FindByLastName(string lastName)
         {
-            return FindAll(delegate(ADUser user) { return user.LastName.ToLower().IndexOf(lastName.ToLower()) != -1; });
+            return FindAll(delegate(ADUser user) { return user.LastName != null && user.LastName.ToLower().IndexOf(lastName.ToLower()) != -1; });
         }
 
         public List<ADUser> FindByDomain(string domainName)
         {
-            return FindAll(delegate(ADUser user) { return user.Domain.ToLower().IndexOf(domainName.ToLower()) != -1; });
+            return FindAll(delegate(ADUser user) { return user.Domain != null && user.Domain.ToLower().IndexOf(domainName.ToLower()) != -1; });
         }
         #endregion
     }

@@ -216,7 +216,8 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		public static void EnableUserAccount(UserLookupFilterType lookupFilterType, string lookupfilter, string domainName)
 		{
 			DirectoryEntry entry = GetUserEntry(lookupFilterType, lookupfilter, domainName);
-			entry.Properties["userAccountControl"].Value = UserStatus.Enable;
+			// only the disable flag changes; the account's other flags stay
+			entry.Properties["userAccountControl"].Value = Convert.ToInt32(entry.Properties["userAccountControl"].Value) & ~(int)ADAccountOptions.UF_ACCOUNTDISABLE;
 			entry.CommitChanges();
 			entry.Close();
 		}
@@ -224,7 +225,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		public static void DisableUserAccount(UserLookupFilterType lookupFilterType, string lookupfilter, string domainName)
 		{
 			DirectoryEntry entry = GetUserEntry(lookupFilterType, lookupfilter, domainName);
-			entry.Properties["userAccountControl"].Value = UserStatus.Disable;
+			entry.Properties["userAccountControl"].Value = Convert.ToInt32(entry.Properties["userAccountControl"].Value) | (int)ADAccountOptions.UF_ACCOUNTDISABLE;
 			entry.CommitChanges();
 			entry.Close();
 		}
@@ -258,7 +259,8 @@ namespace BRIMEBEX.Security.ActiveDirectory
 				{
 					UserStatus status = (UserStatus)entry.Properties["userAccountControl"][0];
 
-					if (status == UserStatus.Enable)
+					// active unless the disable flag is set, whatever other flags the account has
+					if (Utils.IsAccountActive((int)status))
 					{
 						return LoginResult.LOGIN_OK;
 					}
@@ -380,7 +382,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 				{
 					userCollection = new ADUserCollection();
 					object members = groupEntry.Invoke("Members", null);
-					using ((IDisposable)members)
+					using (members as IDisposable)
 					{
 						foreach (object member in (IEnumerable)members)
 						{
@@ -520,7 +522,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 			Utils.SetProperty(entry, "FacsimileTelephoneNumber", user.Fax);
 			Utils.SetProperty(entry, "mail", user.Email);
 			Utils.SetProperty(entry, "Url", user.Url);
-			entry.Properties["userAccountControl"][0] = user.IsAccountActive ? UserStatus.Enable : UserStatus.Disable;
+			entry.Properties["userAccountControl"].Value = user.IsAccountActive ? UserStatus.Enable : UserStatus.Disable;
 
 			entry.CommitChanges();
 
@@ -528,7 +530,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 			{
 				// Sets a default password for the new user.
 				SetPassword(UserLookupFilterType.UserName, user.UserName, Settings.Instance.NewUserPassword, domainName);
-				user = GetUser(UserLookupFilterType.UserName, user.UserName, domainName);
+				user.SID = GetUser(UserLookupFilterType.UserName, user.UserName, domainName).SID;
 			}
 
 			return true;
@@ -621,7 +623,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 
 			if (group.SID == "-1")
 			{
-				group = GetGroup(group.Name, domainName);
+				group.SID = GetGroup(group.Name, domainName).SID;
 			}
 
 			return true;
@@ -677,7 +679,7 @@ namespace BRIMEBEX.Security.ActiveDirectory
 				adEntry.ObjectCategory = GetCategoryFromFullPath(entry.Properties["objectCategory"].Value.ToString());
 				adEntry.Name = entry.Properties["name"].Value.ToString();
 
-				if (entry.Properties["sAMAccountName"] != null)
+				if (entry.Properties["sAMAccountName"].Value != null)
 				{
 					adEntry.Description = entry.Properties["sAMAccountName"].Value.ToString();
 				}

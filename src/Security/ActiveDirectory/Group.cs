@@ -21,6 +21,10 @@ namespace BRIMEBEX.Security.ActiveDirectory
             {
                 return this._sid;
             }
+            internal set
+            {
+                this._sid = value;
+            }
         }
 
         public string Name

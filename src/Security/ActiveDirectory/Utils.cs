@@ -64,11 +64,12 @@ namespace BRIMEBEX.Security.ActiveDirectory
         /// <param name="password">The password for the user.</param>
         public static DirectoryEntry GetDirectoryObjectByFilter(string filter, string path, string userName, string password)
         {
-            DirectorySearcher dirSearcher = new DirectorySearcher(
-                Utils.GetDirectoryObject(path, userName, password), filter);
-            
-            SearchResult result = dirSearcher.FindOne();
-            return (result != null) ? Utils.GetDirectoryObject(result.Path, userName, password): null;
+            using (DirectoryEntry root = Utils.GetDirectoryObject(path, userName, password))
+            using (DirectorySearcher dirSearcher = new DirectorySearcher(root, filter))
+            {
+                SearchResult result = dirSearcher.FindOne();
+                return (result != null) ? Utils.GetDirectoryObject(result.Path, userName, password): null;
+            }
         }
 
         public static SearchResultCollection GetDirectoryObjects(string filter, List<string> propertiesToLoad, string domainName)

@@ -752,11 +752,8 @@ namespace BRIMEBEX.Net.FTP
 		/// EnterPassiveTransferMode, as in RetrieveFile.</returns>
 		public String RetrieveMainframeFile(string remFileName)
 		{
-			StringBuilder _sb = new StringBuilder();
-
 			// TYPE A goes through SendCommand and its reply is read, so RETR reads its own replies.
-			_sb = new StringBuilder("TYPE A");
-			SendCommand(_state, _sb);
+			SendCommand(_state, "TYPE A");
 			Receive(_state);
 
 			return RetrieveFile(remFileName);

@@ -262,7 +262,6 @@ namespace BRIMEBEX.DataAccessLogic
         /// <param name="param">The parameter to add</param>
         protected void AddParameter(IDataParameter param)
         {
-            param.ParameterName = param.ParameterName;
             Command.Parameters.Add(param);
         }
         /// <summary>
@@ -380,8 +379,7 @@ namespace BRIMEBEX.DataAccessLogic
         /// </summary>
         protected void AddOutParameter(string name, SqlDbType dbType, byte precision, byte scale)
         {
-            SqlParameter param;
-            param = SqlParameterHelper.CreateParameter(name, dbType, 0, ParameterDirection.Output, true, precision, scale, string.Empty, DataRowVersion.Default, DBNull.Value);
+            SqlParameter param = SqlParameterHelper.CreateParameter(name, dbType, 0, ParameterDirection.Output, true, precision, scale, string.Empty, DataRowVersion.Default, DBNull.Value);
             this.AddParameter(param);
         }
 
@@ -461,7 +459,7 @@ namespace BRIMEBEX.DataAccessLogic
             PrepareConnection();
             PrepareCommand();
 
-            XmlReader xmlReader = ((SqlCommand)((object)Command)).ExecuteXmlReader();
+            XmlReader xmlReader = ((SqlCommand)Command).ExecuteXmlReader();
             Command.Parameters.Clear();
 
             return xmlReader;
@@ -739,7 +737,7 @@ namespace BRIMEBEX.DataAccessLogic
             PrepareCommand();
             
             DbDataAdapter da = DbProviderFactories.GetFactory(_providerName).CreateDataAdapter();
-            da.SelectCommand = (DbCommand)(object)Command;
+            da.SelectCommand = (DbCommand)Command;
 
             DataSet dataSet = new DataSet();
             da.Fill(dataSet);
@@ -759,7 +757,7 @@ namespace BRIMEBEX.DataAccessLogic
             PrepareCommand();
 
             DbDataAdapter da = DbProviderFactories.GetFactory(_providerName).CreateDataAdapter();
-            da.SelectCommand = (DbCommand)(object)Command;
+            da.SelectCommand = (DbCommand)Command;
             da.Fill(dataSet, tableName);
 
             ClearAllParameters();
@@ -823,7 +821,7 @@ namespace BRIMEBEX.DataAccessLogic
                 case CommandExecuteType.DataSetCommand:
                     return (T)(object)ExecuteDataSet();
                 default:
-                    return (T)(object)ExecuteScalar<T>();
+                    return ExecuteScalar<T>();
             }
 
         }
@@ -1037,8 +1035,7 @@ namespace BRIMEBEX.DataAccessLogic
             AddInParameter("@PrimaryKeyName", SqlDbType.VarChar, concurrencyEntity.PrimaryKeyName);
             AddInParameter("@PrimaryKeyValue", SqlDbType.Int, concurrencyEntity.ID);
 
-            DateTime retVal = ExecuteScalar<DateTime>();
-            return retVal;
+            return ExecuteScalar<DateTime>();
         }
         #endregion
 

@@ -279,7 +279,7 @@ namespace BRIMEBEX.Email
 			{
 				lNewAttachment.Name = pName;
 			}
-            Attachments.Add((Attachment)lNewAttachment);
+            Attachments.Add(lNewAttachment);
         }
 
         /// <summary> Add Attachment</summary>

@@ -64,9 +64,8 @@ namespace BRIMEBEX.Helpers
             IDataParameter[] cachedParameters = (IDataParameter[]) paramCache[hashKey];
             if (cachedParameters == null)
             {
-                    object paramArray = paramCache[hashKey] =
-                  DiscoverSpParameterSet(connectionString, spName, includeReturnValueParameter);
-                    cachedParameters = (IDataParameter[])paramArray;
+                cachedParameters = DiscoverSpParameterSet(connectionString, spName, includeReturnValueParameter);
+                paramCache[hashKey] = cachedParameters;
             }
 
             return CloneParameters(cachedParameters);

@@ -20,9 +20,7 @@ namespace BRIMEBEX.Serialization
             System.IO.Stream stream = new System.IO.MemoryStream(System.Text.UnicodeEncoding.Unicode.GetBytes(xmlString));
             XmlReader reader = XmlReader.Create(stream);
             System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(T));
-            T retVal = (T)serializer.ReadObject(reader);
-
-            return retVal;
+            return (T)serializer.ReadObject(reader);
         }
     }
 }

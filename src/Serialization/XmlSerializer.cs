@@ -116,9 +116,7 @@ namespace BRIMEBEX.Serialization
             XmlReader reader = XmlReader.Create(new StringReader(xmlString));
             // Expects the root name and namespace that TEntity's data contract defines.
             System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(TEntity));
-            TEntity copy = (TEntity)serializer.ReadObject(reader);
-
-            return copy;
+            return (TEntity)serializer.ReadObject(reader);
         }
     }
 }

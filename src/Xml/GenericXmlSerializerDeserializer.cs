@@ -86,8 +86,6 @@ namespace BRIMEBEX.Xml
         /// </summary>
         public string SerializeToXml(object objectToSerialize)
         {
-            string serializedXml = null;
-
             // A null argument throws here, before any writer is created.
             Type objectType = objectToSerialize.GetType();
             XmlSerializer serializer = this.GetSerializer(objectType);
@@ -128,9 +126,7 @@ namespace BRIMEBEX.Xml
             }
             #endregion 
 
-            serializedXml = sb.ToString();
-    
-            return serializedXml;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -193,9 +189,7 @@ namespace BRIMEBEX.Xml
                 if( !serializer.CanDeserialize(textReader) ) 
                     throw new Exception("Cannot deserialize supplied xml to an object of type " + objectType.Name);
 
-                TObjectType objectDeserializedToXml = (TObjectType)serializer.Deserialize(textReader);
-
-                return objectDeserializedToXml;
+                return (TObjectType)serializer.Deserialize(textReader);
             }
         }
     }

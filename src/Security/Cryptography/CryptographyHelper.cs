@@ -77,9 +77,7 @@ namespace BRIMEBEX.Security.Cryptography
 
             RMCrypto.Clear();
 
-            string cipherText = Convert.ToBase64String(CipherBytes);
-       
-            return cipherText;
+            return Convert.ToBase64String(CipherBytes);
         }
 
         /// <summary>
@@ -109,9 +107,7 @@ namespace BRIMEBEX.Security.Cryptography
 
             RMCrypto.Clear();
 
-            string cipherText = Convert.ToBase64String(CipherBytes);
-            
-            return cipherText;
+            return Convert.ToBase64String(CipherBytes);
         }
 
         /// <summary>
@@ -139,9 +135,7 @@ namespace BRIMEBEX.Security.Cryptography
 
             RMCrypto.Clear();
 
-            string output = Encoding.Unicode.GetString(plainText, 0, decryptedCount);
-
-            return output;
+            return Encoding.Unicode.GetString(plainText, 0, decryptedCount);
         }
 
         /// <summary>
@@ -169,9 +163,7 @@ namespace BRIMEBEX.Security.Cryptography
 
             RMCrypto.Clear();
 
-            string output = Encoding.Unicode.GetString(plainText, 0, decryptedCount);
-            
-            return output;
+            return Encoding.Unicode.GetString(plainText, 0, decryptedCount);
         }
         #endregion
 

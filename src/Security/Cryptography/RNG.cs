@@ -39,8 +39,7 @@ namespace BRIMEBEX.Security.Cryptography
     public static int Next(int min, int max)
     {
       // Both ends are included: min 5 and max 10 give a value from 5 to 10.
-      int value = Next(max - min) + min;
-      return value;
+      return Next(max - min) + min;
 
     }
 

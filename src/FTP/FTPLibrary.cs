@@ -34,7 +34,6 @@ namespace BRIMEBEX.FTP
         public bool Upload(string filename)
         {
             FileInfo fileInf = new FileInfo(filename);
-            string uri = "ftp://" + FTPServerIP + "/" + fileInf.Name;
 
             //Open the file to be transferred
             FtpWebRequest reqFTP;
@@ -106,9 +105,6 @@ namespace BRIMEBEX.FTP
                 FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
                 Stream ftpStream = ftpResponse.GetResponseStream();
 
-                // get the file size in bytes
-                long fileLength = ftpResponse.ContentLength;
-
                 int buffLength = 2048;
                 int contentLength;
                 byte[] buff = new byte[buffLength];
@@ -146,7 +142,6 @@ namespace BRIMEBEX.FTP
         {
             try
             {
-                string uri = "ftp://" + FTPServerIP + "/" + fileName;
                 FtpWebRequest ftpRequest = (FtpWebRequest)FtpWebRequest.Create(
                     new Uri("ftp://" + FTPServerIP + "/" + fileName));
                 ftpRequest.Credentials = new NetworkCredential(FTPUserID, FTPPassword);
@@ -154,7 +149,6 @@ namespace BRIMEBEX.FTP
                 ftpRequest.Method = WebRequestMethods.Ftp.DeleteFile;
                 string result = String.Empty;
                 FtpWebResponse response = (FtpWebResponse)ftpRequest.GetResponse();
-                long size = response.ContentLength;
                 Stream datastream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(datastream);
                 result = sr.ReadToEnd();

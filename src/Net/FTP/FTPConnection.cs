@@ -43,7 +43,7 @@ namespace BRIMEBEX.Net.FTP
 		{ 
 			set
 			{
-				TIMEOUT = int.Parse(value.ToString());
+				TIMEOUT = value;
 			}
 			get	
 			{

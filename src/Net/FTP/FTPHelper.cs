@@ -99,7 +99,7 @@ namespace BRIMEBEX.Net.FTP
 			// Takes the first resolved address and the FTP control port 21; the socket below is
 			// created for that address's family, IPv4 or IPv6.
 			IPAddress _IP = Dns.GetHostEntry(_uri).AddressList[0];
-            IPEndPoint _port = new IPEndPoint(_IP, 21);
+            IPEndPoint _port = new IPEndPoint(_IP, DEFAULT_PORT);
 
 			_state.Socket = new Socket(_IP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			_connectCB	= new AsyncCallback(ConnectCallBack);
@@ -509,7 +509,7 @@ namespace BRIMEBEX.Net.FTP
 			// until the code is 250, and the last reply is returned either way.
 			Regex _rx = new Regex("\\s{2,}$");
 			StringBuilder _sb = new StringBuilder();
-			int _tries = 3;
+			int _tries = RETRIES;
 
 			_sb.Append(_rx.Replace("CWD  ", " "));
 			_sb.Append(directory);
@@ -646,7 +646,7 @@ namespace BRIMEBEX.Net.FTP
 		{
 			Regex _rx;
 			StringBuilder _sb = new StringBuilder();
-			int _tries = 3;
+			int _tries = RETRIES;
 
 			_state.ReturnCode = 0;
 			do 
@@ -671,7 +671,7 @@ namespace BRIMEBEX.Net.FTP
 			String _work = _rx.Replace(_state.Response, "");
 			_rx = new Regex("\\).{0,}\\r\\n$");
 			_work = _rx.Replace(_work, "");
-			_rx = new Regex(",");
+			_rx = new Regex(COMMA);
 			_parts = _rx.Split(_work);
 			// At least six comma-separated fields are required; fewer makes the indexing throw
 			// IndexOutOfRangeException.

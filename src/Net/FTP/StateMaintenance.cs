@@ -72,9 +72,7 @@ namespace BRIMEBEX.Net.FTP
 		//
 		public AsyncCallback Callback {
 			get {
-				AsyncCallback functionPointer = null;
-				functionPointer = _callback;
-				return functionPointer;
+				return _callback;
 			}
 			set {
 				_callback = value;
@@ -156,7 +154,7 @@ namespace BRIMEBEX.Net.FTP
 				return _returncode;
 			}
 			set {
-				_returncode = int.Parse(value.ToString());
+				_returncode = value;
 			}
 		}
 

@@ -6,26 +6,26 @@ namespace BRIMEBEX.Notifications
     {
         public static NotifierBase GetNotifier(NotificationMethod method)
         {
-            NotifierBase mailHelper = null;
+            NotifierBase notifier = null;
             switch (method)
             {
                 case NotificationMethod.EMail:
-                    mailHelper = new Email.SMTPMailHelper("localhost");
+                    notifier = new Email.SMTPMailHelper("localhost");
                     break;
 
                 case NotificationMethod.SMS:
-                    mailHelper = new SMS.SMSHelper();
+                    notifier = new SMS.SMSHelper();
                     break;
 
                 case NotificationMethod.TCPBroadcast:
-                    mailHelper = new TCP.TCPHelper();
+                    notifier = new TCP.TCPHelper();
                     break;
 
                 case NotificationMethod.SysTrayNotification:
-                    mailHelper = null;
+                    notifier = null;
                     break;
             }
-            return mailHelper;
+            return notifier;
         }
     }
 }

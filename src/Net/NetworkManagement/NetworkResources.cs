@@ -1,7 +1,7 @@
 /*
  * Declares calls into the Windows network management library netapi32.dll, plus constants that
  * mirror Windows network resource values. NetServerEnum and NetServerGetInfo return a buffer that
- * the library allocates. The caller reads that buffer, for example through SeverInfo, and then
+ * the library allocates. The caller reads that buffer, for example through ServerInfo, and then
  * releases it with NetApiBufferFree. ErrorCodes holds the return codes a caller checks.
  */
 using System;
@@ -31,7 +31,7 @@ namespace BRIMEBEX.Net.NetworkManagement
         /// that buffer is freed.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-        internal struct SeverInfo
+        internal struct ServerInfo
         {
             internal int PlatformID;
             internal IntPtr ServerName;

@@ -40,11 +40,11 @@ namespace BRIMEBEX.Net.NetworkManagement
                 if (result != (uint)ErrorCodes.NO_ERROR)
                     throw new ExternalException("NetServerEnum failed", (int)result);
 
-                int recordSize = Marshal.SizeOf(typeof(Net32API.SeverInfo));
+                int recordSize = Marshal.SizeOf(typeof(Net32API.ServerInfo));
                 for (int i = 0; i < entriesRead; i++)
                 {
-                    Net32API.SeverInfo info = (Net32API.SeverInfo)Marshal.PtrToStructure(
-                        new IntPtr(buffer.ToInt64() + (long)i * recordSize), typeof(Net32API.SeverInfo));
+                    Net32API.ServerInfo info = (Net32API.ServerInfo)Marshal.PtrToStructure(
+                        new IntPtr(buffer.ToInt64() + (long)i * recordSize), typeof(Net32API.ServerInfo));
                     _names.Add(Marshal.PtrToStringUni(info.ServerName));
                 }
             }

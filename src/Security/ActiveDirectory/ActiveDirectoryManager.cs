@@ -415,17 +415,17 @@ namespace BRIMEBEX.Security.ActiveDirectory
 					{
 						foreach (object member in members)
 						{
-							using (var adserrorResult = new DirectoryEntry(member))
+							using (var memberEntry = new DirectoryEntry(member))
 							{
-								if (adserrorResult.SchemaClassName == "user")
+								if (memberEntry.SchemaClassName == "user")
 								{
-									users.Add(PopulateUser(adserrorResult, domainName));
+									users.Add(PopulateUser(memberEntry, domainName));
 								}
-								else if (adserrorResult.SchemaClassName == "group")
+								else if (memberEntry.SchemaClassName == "group")
 								{
 									if (recurse)
 									{
-										GetGroupUsers(Utils.GetSID(adserrorResult), domainName, users, recurse);//read the sub-group users
+										GetGroupUsers(Utils.GetSID(memberEntry), domainName, users, recurse);//read the sub-group users
 									}
 								}
 							}
@@ -697,9 +697,9 @@ namespace BRIMEBEX.Security.ActiveDirectory
 		private static Category GetCategoryFromFullPath(string fullCategoryPath)
 		{
 			Category category = Category.User;
-			string test = fullCategoryPath.Remove(fullCategoryPath.IndexOf(","));
-			test = test.ToLower().Replace("cn=", "");
-			switch (test)
+			string categoryName = fullCategoryPath.Remove(fullCategoryPath.IndexOf(","));
+			categoryName = categoryName.ToLower().Replace("cn=", "");
+			switch (categoryName)
 			{
 				case "user":
 				case "person":

@@ -52,7 +52,7 @@ namespace BRIMEBEX
             {
                 string env = (getAppSetting("Environment") ?? "").ToLower();
 
-                switch (env.ToLower())
+                switch (env)
                 {
                     case "dev":
                     case "development":
@@ -81,7 +81,7 @@ namespace BRIMEBEX
         public static bool isDR { get { return Environment == ApplicationEnvironment.DR; } }
         public static bool isStaging { get { return Environment == ApplicationEnvironment.Staging; } }
 
-        static int mDefaultLoggerType = 2;
+        static int mDefaultLoggerType = (int)LogType.ApplicationLog;
         public static int DefaultLoggerType
         {
             get { return mDefaultLoggerType; }

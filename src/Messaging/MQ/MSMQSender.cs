@@ -50,7 +50,7 @@ namespace BRIMEBEX.Messaging.MQ
 
             Message message = new Message();
 
-            StreamWriter writer = new StreamWriter(message.BodyStream); ;
+            StreamWriter writer = new StreamWriter(message.BodyStream);
             message.Label = label;
             writer.Write(bodyString);
             writer.Flush();

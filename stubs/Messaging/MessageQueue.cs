@@ -5,10 +5,9 @@
  * and each message a file in it, named so that the files sort in the order they are handed out:
  * in a transactional queue the order they were sent, in any other higher priorities first, then
  * the order they were sent; so a sender and a reader in two processes share a queue. A direct
- * format name (FormatName:DIRECT=OS:.\private$
-ame) opens the queue of its path. Receive takes
- * the first message away, Peek reads it, and both throw MessageQueueException(IOTimeout) when none
- * comes within the time-out; every call on a queue that does not exist throws
+ * format name (FormatName:DIRECT=OS:.\private$\name) opens the queue of its path. Receive
+ * takes the first message away, Peek reads it, and both throw MessageQueueException(IOTimeout)
+ * when none comes within the time-out; every call on a queue that does not exist throws
  * MessageQueueException(QueueNotFound).
  */
 using System.Collections.Generic;

@@ -260,7 +260,6 @@ namespace BRIMEBEX
         #region Methods
         public static void CheckWebConfig()
         {
-            BRIMEBEX.Security.StringEncryption strEncryption = new StringEncryption();
             string newMessage = "";
 
             if (ApplicationName == null) newMessage += "ApplicationName ,";

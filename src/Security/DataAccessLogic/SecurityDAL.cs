@@ -18,7 +18,6 @@ namespace BRIMEBEX.Security.DataAccessLogic
 
         internal DomainDictionary GetAllDomains()
         {
-            ADLookupCollection items = new ADLookupCollection();
             ADLookup objADLookup;
             DomainDictionary outDictionary = new DomainDictionary();
 
